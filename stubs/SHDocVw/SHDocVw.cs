@@ -50,6 +50,8 @@ namespace SHDocVw
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create((string)URL);
 			byte[] post = PostData as byte[];
 			request.Method = post != null ? "POST" : "GET";
+			// The browser sends a POST body at once, without asking for "100 Continue" first.
+			request.ServicePoint.Expect100Continue = false;
 			if (post != null)
 			{
 				request.ContentType = "application/x-www-form-urlencoded";
