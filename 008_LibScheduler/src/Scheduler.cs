@@ -40,8 +40,8 @@ namespace LibScheduler
 		
 		public void CalculateNextTop()
 		{
-			// With an empty list the old timer is neither disposed nor replaced.
-			if (taskList.Count == 0) return;
+			// With an empty list the old timer is kept but fires nothing: its item was removed.
+			if (taskList.Count == 0) { m_state.obj = null; return; }
 			
 			m_state.scheduler = this;
 			m_state.m_stop = false;

@@ -12,6 +12,8 @@ namespace Tests.LibTools
             string path = Path.GetTempFileName();
             File.WriteAllText(path, "  body\n");
             Assert.Equal("body", FileTools.GetFileContent(path));
+            File.WriteAllText(path, " \n");
+            Assert.Equal(string.Empty, FileTools.GetFileContent(path));
             File.Delete(path);
             Assert.Equal(string.Empty, FileTools.GetFileContent(path));
         }

@@ -1,0 +1,71 @@
+using System;
+using System.Threading;
+using LibScheduler;
+using Xunit;
+
+namespace Tests.LibScheduler
+{
+    public class SchedulerTests
+    {
+        class Job : Schedulable
+        {
+            public int Count;
+            public override void OnTop() { Interlocked.Increment(ref Count); }
+        }
+
+        static bool WaitFor(Func<bool> done)
+        {
+            for (int i = 0; i < 200 && !done(); i++) Thread.Sleep(50);
+            return done();
+        }
+
+        [Fact]
+        public void DatedAndDelayedJobsFireOnceAndAreDropped()
+        {
+            Scheduler scheduler = new Scheduler();
+            Job dated = new Job(), delayed = new Job();
+            dated.SetDate(DateTime.Now.AddMilliseconds(100));
+            delayed.SetDelay(TimeSpan.FromMilliseconds(200));
+            scheduler.Add(dated);
+            scheduler.Add(delayed);
+            Assert.True(WaitFor(() => dated.Count == 1 && delayed.Count == 1));
+            Thread.Sleep(300);
+            Assert.Equal(1, dated.Count);
+            Assert.Equal(1, delayed.Count);
+            Assert.Empty(scheduler.taskList);
+        }
+
+        [Fact]
+        public void PeriodicJobFiresAgainUntilStopped()
+        {
+            Scheduler scheduler = new Scheduler();
+            Job job = new Job();
+            job.SetFrequency(TimeSpan.FromMilliseconds(100));
+            scheduler.Add(job);
+            Assert.True(WaitFor(() => job.Count >= 3));
+            scheduler.Stop();
+            int count = job.Count;
+            Thread.Sleep(400);
+            Assert.Equal(count, job.Count);
+        }
+
+        [Fact]
+        public void RemovedJobDoesNotFire()
+        {
+            Scheduler scheduler = new Scheduler();
+            Job kept = new Job(), removed = new Job(), last = new Job();
+            kept.SetDelay(TimeSpan.FromMilliseconds(300));
+            removed.SetDelay(TimeSpan.FromMilliseconds(100));
+            scheduler.Add(kept);
+            scheduler.Add(removed);
+            scheduler.Remove(removed);
+            Assert.True(WaitFor(() => kept.Count == 1));
+            last.SetDelay(TimeSpan.FromMilliseconds(100));
+            scheduler.Add(last);
+            scheduler.Remove(last);
+            Thread.Sleep(500);
+            Assert.Equal(0, removed.Count);
+            Assert.Equal(0, last.Count);
+        }
+    }
+}
