@@ -5,7 +5,6 @@ using System.Collections;
 using System.IO;
 using System.Threading;
 using LibCommon;
-using LibPerf;
 using Microsoft.CSharp;
 using ScriptEngine;
 using Xunit;
@@ -16,28 +15,26 @@ namespace Tests.LibCommon
     public class ResultsTests
     {
         [Fact]
-        public void EachSendFormRaisesItsEvent()
+        public void ErrorAndTimerSendsAndSendResultOutputRaiseTheirEvents()
         {
             ArrayList seen = new ArrayList();
             Results.SendError onError = (n, e, i, t) => seen.Add(n + i + e.Error);
             Results.SendTimer onTimer = (n, d, i, t) => seen.Add(n + i + d.TotalSeconds);
-            Results.SendPerf onPerf = (n, v1, v2, v3, v4, v5, v6, v7, t) => seen.Add(n + (v1 <= v2 && v2 <= v3 && v4 <= v5 && v5 <= v6));
             SendResultOutput.SendXmlDelegate onXml = x => seen.Add(x);
-            Results.m_sendError += onError; Results.m_sendTimer += onTimer; Results.m_sendPerf += onPerf;
+            Results.m_sendError += onError; Results.m_sendTimer += onTimer;
             SendResultOutput.m_sendXml += onXml;
             try
             {
                 Results.Send("e", 3, new ErrorResult { Error = ErrorResult.ERR_TIMEOUT });
                 Results.Send("t", 4, TimeSpan.FromSeconds(2));
-                Results.Send("p", new CPerf("Processor", "% Processor Time", "_Total"));
                 SendResultOutput.Send("<x/>");
             }
             finally
             {
-                Results.m_sendError -= onError; Results.m_sendTimer -= onTimer; Results.m_sendPerf -= onPerf;
+                Results.m_sendError -= onError; Results.m_sendTimer -= onTimer;
                 SendResultOutput.m_sendXml -= onXml;
             }
-            Assert.Equal(new object[] { "e32", "t42", "pTrue", "<x/>" }, seen.ToArray());
+            Assert.Equal(new object[] { "e32", "t42", "<x/>" }, seen.ToArray());
         }
 
         [Fact]

@@ -1,6 +1,8 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Threading;
+using LibCommon;
 using LibPerf;
 using Xunit;
 using Perf = LibPerf.LibPerf;
@@ -47,6 +49,10 @@ namespace Tests.LibPerf
             finally { Perf.m_alarm -= handler; }
         }
 
+        static float[] Seven(CPerf p) { return new[] { p.MinRef, p.MoyRef, p.MaxRef, p.MinRoll, p.MoyRoll, p.MaxRoll, p.Current }; }
+
+        // Values can change between two reads when a sample lands, so a send counts when it
+        // matches the values read just before and after it.
         [Fact]
         public void ScheduledCPerfSendsItsSevenValues()
         {
@@ -55,9 +61,8 @@ namespace Tests.LibPerf
             bool matched = false;
             Perf.SendPerfDelegate handler = (name, v1, v2, v3, v4, v5, v6, v7, time) =>
             {
-                if (name == "cpu" && perf.Current >= 0 && v1 == perf.MinRef && v2 == perf.MoyRef && v3 == perf.MaxRef
-                    && v4 == perf.MinRoll && v5 == perf.MoyRoll && v6 == perf.MaxRoll && v7 == perf.Current)
-                    matched = true;
+                float[] before = Seven(perf);
+                matched |= name == "cpu" && perf.Current >= 0 && before.SequenceEqual(new[] { v1, v2, v3, v4, v5, v6, v7 });
             };
             Perf.m_sendPerf += handler;
             global::LibScheduler.Scheduler scheduler = new global::LibScheduler.Scheduler();
@@ -68,6 +73,25 @@ namespace Tests.LibPerf
                 Assert.True(WaitFor(() => matched));
             }
             finally { scheduler.Stop(); Perf.m_sendPerf -= handler; }
+        }
+
+        [Fact]
+        public void ResultsSendRaisesItsPerfEventWithTheSevenValues()
+        {
+            CPerf perf = new CPerf("Processor", "% Processor Time", "_Total");
+            float[] sent = null;
+            Results.SendPerf handler = (name, v1, v2, v3, v4, v5, v6, v7, time) => { if (name == "p") sent = new[] { v1, v2, v3, v4, v5, v6, v7 }; };
+            Results.m_sendPerf += handler;
+            try
+            {
+                Assert.True(WaitFor(() =>
+                {
+                    float[] before = Seven(perf);
+                    Results.Send("p", perf);
+                    return perf.Current >= 0 && before.SequenceEqual(sent) && before.SequenceEqual(Seven(perf));
+                }));
+            }
+            finally { Results.m_sendPerf -= handler; }
         }
     }
 }
