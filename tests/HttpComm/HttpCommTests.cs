@@ -50,11 +50,12 @@ namespace Tests.HttpComm
                 Assert.StartsWith("HTTP/1.1 400 Bad request\r\n", Encoding.ASCII.GetString(buffer, 0, raw.Receive(buffer)));
                 raw.Close();
 
-                string answer = null;
-                ManualResetEvent done = new ManualResetEvent(false);
-                Sender.SendRequest("127.0.0.1", port, Request("one"), r => { answer = r.Status + " " + Encoding.UTF8.GetString(r.Body); done.Set(); });
-                Assert.True(done.WaitOne(10000));
-                Assert.Equal("200 POST /result one", answer);
+                ArrayList answers = ArrayList.Synchronized(new ArrayList());
+                for (int i = 0; i < 20; i++)
+                    Sender.SendRequest("127.0.0.1", port, Request("one"), r => answers.Add(r.Status + " " + Encoding.UTF8.GetString(r.Body)));
+                for (int i = 0; i < 200 && answers.Count < 20; i++) Thread.Sleep(50);
+                Assert.Equal(20, answers.Count);
+                Assert.Equal("200 POST /result one", answers[0]);
 
                 Connection connection = new Connection(Connect(port), null);
                 new Thread(connection.ThreadProc).Start();
