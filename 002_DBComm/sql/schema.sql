@@ -1,5 +1,5 @@
 -- Tables and stored procedures behind DBComm, in MariaDB's dialect (run through the SQL Server
--- stand-in, stubs/TdsServer, which calls each RPC as the procedure of the same name).
+-- stand-in, stubs/SqlServer, which calls each RPC as the procedure of the same name).
 -- Load it into an existing database:  mariadb DATABASE < 002_DBComm/sql/schema.sql
 -- Conventions shared with the stand-in:
 --  * parameter names are DBComm's SqlParameter names without '@'; OUTPUT parameters are OUT;
