@@ -12,7 +12,7 @@ namespace Tests.DBComm
         static readonly DateTime Date = new DateTime(2024, 1, 2, 3, 4, 5);
 
         [Fact]
-        public void Test()
+        public void TestRecords()
         {
             DBTest db = Db.Open<DBTest>();
             int id = 0, version = 1; string name = "login", lang = "C#"; DateTime date = Date;
@@ -34,7 +34,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void File()
+        public void FileRecords()
         {
             DBFile db = Db.Open<DBFile>();
             int id = 0, version = 1, type = 0, test = Db.NewKey(); string name = "main.cs", script = "class A {}";
@@ -59,7 +59,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void Run()
+        public void RunRecords()
         {
             DBRun db = Db.Open<DBRun>();
             int id = 0, test = Db.NewKey(), ctlPort = 8080, colPort = 8081; DateTime date = Date;
@@ -88,7 +88,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void Injector()
+        public void InjectorRecords()
         {
             DBInjector db = Db.Open<DBInjector>();
             int id = 0, port = 7000, run = Db.NewKey(), delay = 10; string url = "http://inj", script = "s1", vars = "vars.csv";
@@ -116,7 +116,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void User()
+        public void UserRecords()
         {
             DBUser db = Db.Open<DBUser>();
             int id = 0, vuid = 3, injector = Db.NewKey();
@@ -144,7 +144,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void Performance()
+        public void PerformanceRecords()
         {
             DBPerformance db = Db.Open<DBPerformance>();
             int id = 0, injector = Db.NewKey(); string name = "cpu", cat = "Processor", counter = "% Processor Time", inst = "_Total";
@@ -172,7 +172,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void PerfAlarm()
+        public void PerfAlarmRecords()
         {
             DBPerfAlarm db = Db.Open<DBPerfAlarm>();
             int id = 0, valtype = 1, optype = 2, perf = Db.NewKey(); string name = "hot"; float threshold = 80.5f;
@@ -200,7 +200,7 @@ namespace Tests.DBComm
         }
 
         [Fact]
-        public void Scheduler()
+        public void SchedulerRecords()
         {
             DBScheduler db = Db.Open<DBScheduler>();
             int id = 0, day = 1, hour = 2, min = 3, sec = 4, ms = 5, perf = Db.NewKey();
