@@ -32,9 +32,11 @@ namespace HttpComm
 
 		public IAsyncResult BeginSendMessage(HttpMessage request)
 		{
-			request.Send(this._stream);
+			// Registered before sending: the response can arrive before Send returns.
 			IAsyncResult async = new HttpAsyncResult();
+			if(request.CorrelationID == string.Empty) request.CorrelationID = Guid.NewGuid().ToString();
 			this._table[request.CorrelationID] = async;
+			request.Send(this._stream);
 
 			return async;
 		}

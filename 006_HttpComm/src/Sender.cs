@@ -46,7 +46,8 @@ namespace HttpComm
 			{
 				IAsyncResult async = this._conn.BeginSendMessage(this._request);
 
-				while(!async.IsCompleted)
+				// Entered even when the response is already in: Wait then returns at once.
+				while(true)
 				{
 					this.Wait(async);
 
