@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -11,13 +13,16 @@ using Xunit;
 namespace Tests.Collector
 {
 	/// <summary>
-	/// Starts the back end in-process once, on a free loopback port, against BACKEND_TEST_CNX; stops it through "stop".
+	/// The back end started as README says, from a copy of its files with its own Collector.exe.config:
+	/// a free loopback port and BACKEND_TEST_CNX.
 	/// </summary>
 	public sealed class CollectorFixture : IDisposable
 	{
 		public readonly string Cnx = Environment.GetEnvironmentVariable("BACKEND_TEST_CNX")
 			?? "Initial Catalog=backend;Data Source=127.0.0.1,14330;user id=backend;password=backend;";
+		public readonly Process Program;
 		private readonly int m_port;
+		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "collector-" + Guid.NewGuid());
 
 		public CollectorFixture()
 		{
@@ -25,9 +30,16 @@ namespace Tests.Collector
 			free.Start();
 			m_port = ((IPEndPoint)free.LocalEndpoint).Port;
 			free.Stop();
-			global::Collector.Program.Start("127.0.0.1", m_port, Cnx);
+			Directory.CreateDirectory(m_dir);
+			foreach(string file in new[] { "Collector.exe", "DBComm.dll", "HttpComm.dll", "XmlComm.dll" })
+				File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(m_dir, file));
+			File.WriteAllText(Path.Combine(m_dir, "Collector.exe.config"), "<configuration><appSettings><add key=\"Host\" value=\"127.0.0.1\"/>"
+				+ "<add key=\"Port\" value=\"" + m_port + "\"/><add key=\"ConnectionString\" value=\"" + Cnx + "\"/></appSettings></configuration>");
+			ProcessStartInfo start = new ProcessStartInfo(Path.Combine(m_dir, "Collector.exe"));
+			start.UseShellExecute = false;
+			Program = Process.Start(start);
 			// The server binds on its own thread: wait until it answers.
-			for(int i = 0; i < 40 && Send("ready", "", 250) == null; i++) { }
+			for(int i = 0; i < 80 && Send("ready", "", 250) == null; i++) { }
 		}
 
 		public HttpMessage Send(string url, string body, int timeout = 20000)
@@ -58,7 +70,11 @@ namespace Tests.Collector
 
 		public void Dispose()
 		{
-			Send(XmlCommandStop.GetUrl(), "", 5000);
+			if(!Program.HasExited)
+				Send(XmlCommandStop.GetUrl(), "", 5000);
+			if(!Program.WaitForExit(10000))
+				Program.Kill();
+			Directory.Delete(m_dir, true);
 		}
 	}
 
@@ -178,6 +194,16 @@ namespace Tests.Collector
 			HttpMessage response = m_c.Send("nosuchurl", "<test/>");
 			Assert.NotNull(response);
 			Assert.Equal("404", response.Status);
+		}
+
+		[Fact]
+		public void StopEndsTheProgram()
+		{
+			using(CollectorFixture other = new CollectorFixture())
+			{
+				Assert.Equal("0", other.Ask(XmlCommandStop.GetUrl(), ""));
+				Assert.True(other.Program.WaitForExit(10000));
+			}
 		}
 	}
 }
