@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.CodeDom.Compiler;
 
-using Common;
 
 using Dev4Arabs;
 
