@@ -17,8 +17,7 @@ namespace CommonGui
 		{
 			ArrayList types = new ArrayList();
 			foreach (Assembly assembly in new Assembly[] {
-				typeof(LibCommon.Results).Assembly, //WEB typeof(LibWeb.WebPlayer).Assembly,
-				
+				typeof(LibCommon.Results).Assembly, typeof(LibWeb.WebPlayer).Assembly,
 				typeof(LibHTTP.HttpRequest).Assembly, typeof(LibTCP.TcpRequest).Assembly })
 			{
 				foreach (Type type in assembly.GetTypes())
