@@ -1,4 +1,5 @@
 using System;
+using System.Data.SqlClient;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -47,18 +48,23 @@ namespace Tests.Capturer
             return port;
         }
 
+        /// <summary>File, Open test..., with the file name typed into the dialog.</summary>
+        static void Open(MainForm form, string xml)
+        {
+            Ui.WhenShown(f => f.Text == "Open", dialog =>
+            {
+                Ui.Find(dialog, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = xml;
+                ButtonOf(dialog, "Open").PerformClick();
+            });
+            Click(form, "menuOpen");
+        }
+
         [Fact]
         public void OpensBuildsAndRunsTheExample()
         {
-            string example = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../examples/Hello/Hello.xml"));
             using (MainForm form = Start())
             {
-                Ui.WhenShown(f => f.Text == "Open", dialog =>
-                {
-                    Ui.Find(dialog, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = example;
-                    ButtonOf(dialog, "Open").PerformClick();
-                });
-                Click(form, "menuOpen");
+                Open(form, Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../examples/Hello/Hello.xml")));
                 Assert.Equal("Hello", Explorer(form).Test.Name);
 
                 Click(form, "menuBuild");
@@ -70,6 +76,71 @@ namespace Tests.Capturer
                 Assert.True(Ui.Until(() => status.Text == "Process ended"));
                 Assert.False(Explorer(form).InProcess);
             }
+        }
+
+        /// <summary>Opens a saved test of two files, publishes it, downloads it with the dialog and compares the files.</summary>
+        static void PublishAndDownload()
+        {
+            string dir = Ui.TempDir(), name = "pub" + Guid.NewGuid().ToString("N").Substring(0, 10);
+            STest test = new STest();
+            test.Name = name;
+            test.Path = dir;
+            test.Date = DateTime.Today;
+            foreach (string file in new[] { "Main.cs", "notes.txt" })
+            {
+                File.WriteAllText(Path.Combine(dir, file), "content of " + file);
+                SFile sfile = new SFile();
+                sfile.Name = file;
+                sfile.Path = dir;
+                sfile.SetFileTypeFromExtension();
+                test.Files.Add(sfile);
+            }
+            test.Save();
+
+            using (MainForm form = Start())
+            {
+                Open(form, Path.Combine(dir, name + ".xml"));
+                bool published = false;
+                Ui.WhenShown(f => f.GetType().Name == "MessageBoxForm", box => { published = true; box.Close(); });
+                Click(form, "menuPublish");
+                Assert.True(Ui.Until(() => published));
+
+                Ui.WhenShown(f => f is UploadForm, upload =>
+                {
+                    ListView list = (ListView)Ui.Find(upload, c => c is ListView);
+                    Ui.Until(() => list.FindItemWithText(name, true, 0) != null);
+                    list.FindItemWithText(name, true, 0).Selected = true;
+                    ButtonOf(upload, "OK").PerformClick();
+                });
+                Click(form, "menuDownload");
+                Assert.True(Ui.Until(() => Explorer(form).Test.Name == name));
+
+                STest back = Explorer(form).Test;
+                try
+                {
+                    Assert.NotEqual(dir, back.Path);
+                    Assert.Equal(2, back.Files.Count);
+                    foreach (SFile file in back.Files)
+                        Assert.Equal("content of " + file.Name, File.ReadAllText(Path.Combine(back.Path, file.Name)));
+                }
+                finally
+                {
+                    Directory.Delete(back.Path, true);
+                }
+            }
+        }
+
+        [Fact]
+        public void PublishesToTheDatabaseAndDownloadsTheSameFiles()
+        {
+            SqlConnectionStringBuilder cnx = new SqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BACKEND_TEST_CNX")
+                ?? "Initial Catalog=backend;Data Source=127.0.0.1,14330;user id=backend;password=backend;");
+            Options.CollectorAccess = false;
+            Options.DataBase = cnx.InitialCatalog;
+            Options.DataSource = cnx.DataSource;
+            Options.Login = cnx.UserID;
+            Options.Password = cnx.Password;
+            PublishAndDownload();
         }
 
         [Fact]
