@@ -158,7 +158,11 @@ namespace Scintilla
 		public override string Text
 		{
 			get { return m_text.Text; }
-			set { m_text.Text = value; }
+			set
+			{
+				m_text.Text = value;
+				SetSel(0, 0);
+			}
 		}
 
 		public string SelText

@@ -95,9 +95,12 @@ namespace WeifenLuo.WinFormsUI
 		private Hashtable m_panes = new Hashtable();
 		private ArrayList m_contents = new ArrayList();
 
+		private MainMenu m_formMenu = null;
+
 		public DockPanel()
 		{
 			m_documents.Dock = DockStyle.Fill;
+			m_documents.SelectedIndexChanged += new EventHandler(documents_SelectedIndexChanged);
 			Controls.Add(m_documents);
 		}
 
@@ -164,7 +167,10 @@ namespace WeifenLuo.WinFormsUI
 		{
 			m_contents.Remove(content);
 			if (content.Parent is TabPage)
+			{
 				m_documents.TabPages.Remove((TabPage)content.Parent);
+				documents_SelectedIndexChanged(this, EventArgs.Empty);
+			}
 			else if (content.Parent != null)
 				content.Parent.Controls.Remove(content);
 		}
@@ -175,6 +181,7 @@ namespace WeifenLuo.WinFormsUI
 				m_documents.SelectedTab = (TabPage)content.Parent;
 			else if (content.Parent != null)
 				content.BringToFront();
+			documents_SelectedIndexChanged(this, EventArgs.Empty);
 		}
 
 		private Control Pane(DockState state)
@@ -200,6 +207,28 @@ namespace WeifenLuo.WinFormsUI
 				m_panes[dock] = pane;
 			}
 			return pane;
+		}
+
+		/// <summary>
+		/// The menu of the selected document, if it has one, is merged into its form's menu, as an
+		/// MDI child's menu is.
+		/// </summary>
+		private void documents_SelectedIndexChanged(object sender, EventArgs e)
+		{
+			Form form = FindForm();
+			if (form == null)
+				return;
+			if (m_formMenu == null)
+				m_formMenu = form.Menu;
+			DockContent content = ActiveDocument;
+			if (m_formMenu == null || content == null || content.Menu == null)
+			{
+				form.Menu = m_formMenu;
+				return;
+			}
+			MainMenu merged = m_formMenu.CloneMenu();
+			merged.MergeMenu(content.Menu);
+			form.Menu = merged;
 		}
 
 		private void content_TextChanged(object sender, EventArgs e)
