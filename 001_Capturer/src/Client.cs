@@ -7,8 +7,8 @@ namespace Capturer
 {
 	/// <summary>
 	/// Sends the Capturer's requests to the back end program: each request is posted to the url
-	/// its XmlComm class names, with that class's XML as body, and the reply goes to the caller's
-	/// delegate on the sender's thread.
+	/// its XmlComm class names, with that class's XML as body (one byte per character, as the
+	/// replies are read), and the reply goes to the caller's delegate on the sender's thread.
 	/// </summary>
 	public sealed class Client
 	{
@@ -53,7 +53,7 @@ namespace Capturer
 			request.Verb = "POST";
 			request.RequestUri = url;
 			request.Version = "HTTP/1.1";
-			request.Body = Encoding.UTF8.GetBytes(xml);
+			request.Body = Encoding.GetEncoding("iso-8859-1").GetBytes(xml);
 			Sender.SendRequest(host, port, request, response);
 		}
 	}
