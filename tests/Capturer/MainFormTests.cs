@@ -1,8 +1,11 @@
 using System;
 using System.Data.SqlClient;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security;
 using System.Windows.Forms;
 using Capturer;
 using CommonGui;
@@ -78,6 +81,15 @@ namespace Tests.Capturer
             }
         }
 
+        static SqlConnectionStringBuilder Cnx
+        {
+            get
+            {
+                return new SqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BACKEND_TEST_CNX")
+                    ?? "Initial Catalog=backend;Data Source=127.0.0.1,14330;user id=backend;password=backend;");
+            }
+        }
+
         /// <summary>Opens a saved test of two files, publishes it, downloads it with the dialog and compares the files.</summary>
         static void PublishAndDownload()
         {
@@ -108,8 +120,9 @@ namespace Tests.Capturer
                 Ui.WhenShown(f => f is UploadForm, upload =>
                 {
                     ListView list = (ListView)Ui.Find(upload, c => c is ListView);
-                    Ui.Until(() => list.FindItemWithText(name, true, 0) != null);
-                    list.FindItemWithText(name, true, 0).Selected = true;
+                    ListViewItem item = null;
+                    Ui.Until(() => (item = list.Items.Cast<ListViewItem>().FirstOrDefault(i => i.SubItems[1].Text == name)) != null);
+                    item.Selected = true;
                     ButtonOf(upload, "OK").PerformClick();
                 });
                 Click(form, "menuDownload");
@@ -133,14 +146,52 @@ namespace Tests.Capturer
         [Fact]
         public void PublishesToTheDatabaseAndDownloadsTheSameFiles()
         {
-            SqlConnectionStringBuilder cnx = new SqlConnectionStringBuilder(Environment.GetEnvironmentVariable("BACKEND_TEST_CNX")
-                ?? "Initial Catalog=backend;Data Source=127.0.0.1,14330;user id=backend;password=backend;");
+            SqlConnectionStringBuilder cnx = Cnx;
             Options.CollectorAccess = false;
             Options.DataBase = cnx.InitialCatalog;
             Options.DataSource = cnx.DataSource;
             Options.Login = cnx.UserID;
             Options.Password = cnx.Password;
             PublishAndDownload();
+        }
+
+        /// <summary>The back end program, started as the README starts it, from a copy whose settings name a free port and the test database.</summary>
+        sealed class BackEnd : IDisposable
+        {
+            public readonly int Port = FreePort();
+            readonly Process m_process;
+
+            public BackEnd(string cnx)
+            {
+                string dir = Ui.TempDir(), from = AppDomain.CurrentDomain.BaseDirectory;
+                foreach (string file in new[] { "Collector.exe", "DBComm.dll", "HttpComm.dll", "XmlComm.dll" })
+                    File.Copy(Path.Combine(from, file), Path.Combine(dir, file));
+                File.WriteAllText(Path.Combine(dir, "Collector.exe.config"), "<configuration><appSettings><add key=\"Host\" value=\"127.0.0.1\"/>"
+                    + "<add key=\"Port\" value=\"" + Port + "\"/><add key=\"ConnectionString\" value=\"" + SecurityElement.Escape(cnx) + "\"/></appSettings></configuration>");
+                ProcessStartInfo start = new ProcessStartInfo(Path.Combine(dir, "Collector.exe"));
+                start.UseShellExecute = false;
+                start.WorkingDirectory = dir;
+                m_process = Process.Start(start);
+                Assert.True(Ui.Until(() => { try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch (SocketException) { return false; } }));
+            }
+
+            public void Dispose()
+            {
+                m_process.Kill();
+                m_process.WaitForExit(10000);
+            }
+        }
+
+        [Fact]
+        public void PublishesThroughTheBackEndAndDownloadsTheSameFiles()
+        {
+            using (BackEnd backEnd = new BackEnd(Cnx.ConnectionString))
+            {
+                Options.CollectorAccess = true;
+                Options.CollectorHost = "127.0.0.1";
+                Options.CollectorPort = backEnd.Port;
+                PublishAndDownload();
+            }
         }
 
         [Fact]
