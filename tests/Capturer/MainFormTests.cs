@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Security;
+using System.Threading;
 using System.Windows.Forms;
 using Capturer;
 using CommonGui;
@@ -172,7 +173,15 @@ namespace Tests.Capturer
                 start.UseShellExecute = false;
                 start.WorkingDirectory = dir;
                 m_process = Process.Start(start);
-                Assert.True(Ui.Until(() => { try { new TcpClient("127.0.0.1", Port).Close(); return true; } catch (SocketException) { return false; } }));
+                bool up = false;
+                for (int i = 0; i < 300 && !up; i++)
+                {
+                    try { new TcpClient("127.0.0.1", Port).Close(); up = true; }
+                    catch (SocketException) { Thread.Sleep(100); }
+                }
+                if (!up)
+                    Dispose();
+                Assert.True(up);
             }
 
             public void Dispose()
