@@ -295,6 +295,12 @@ namespace Capturer
 
 		private void TestListResponse(HttpMessage response)
 		{
+			// The reply comes on the sender's thread: the list is filled on the form's own thread.
+			if (InvokeRequired)
+			{
+				BeginInvoke(new HttpComm.Sender.ProcessResponseDelegate(TestListResponse), new object[] { response });
+				return;
+			}
 			// Retourne la liste des Tests
 			byte[] bodies=response.Body;
 			StringBuilder builder=new StringBuilder();
@@ -323,6 +329,11 @@ namespace Capturer
 
 		private void FileListResponse(HttpMessage response)
 		{
+			if (InvokeRequired)
+			{
+				BeginInvoke(new HttpComm.Sender.ProcessResponseDelegate(FileListResponse), new object[] { response });
+				return;
+			}
 			// Retourne la liste des Fichiers
 			byte[] bodies=response.Body;
 			StringBuilder builder=new StringBuilder();
