@@ -18,9 +18,8 @@ namespace LibPerf
         }
 
         /// <summary>
-        /// Does nothing unless at least one handler is attached. Curr is not handled here, so an
-        /// alarm on Curr never fires. This overload always returns false, whatever the comparison
-        /// gives.
+        /// Does nothing unless at least one handler is attached. This overload always returns false,
+        /// whatever the comparison gives.
         /// </summary>
         public bool CheckAlarm(Counter c)
         {
@@ -45,6 +44,9 @@ namespace LibPerf
                     break;
                 case LibPerf.ValType.MoyRef:
                     CheckAlarm(c.MoyRef);
+                    break;
+                case LibPerf.ValType.Curr:
+                    CheckAlarm(c.Get(LibPerf.ValType.Curr));
                     break;
             }
 

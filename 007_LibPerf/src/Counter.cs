@@ -105,9 +105,8 @@ namespace LibPerf
                     maxRef = val;
             }
 
-            // The trim runs after the add, so the window holds at most ROLL_SIZE - 1 values. With
-            // ROLL_SIZE 10, adding the 10th value drops the oldest and leaves 9.
-            if (m_value.Count >= ROLL_SIZE)
+            // The trim runs after the add, so the window holds the last ROLL_SIZE values.
+            if (m_value.Count > ROLL_SIZE)
                 m_value.RemoveAt(0);
 
             // Alarms are checked after Calculate so they see the statistics that include this

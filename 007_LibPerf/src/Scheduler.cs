@@ -46,9 +46,8 @@ namespace LibPerf
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                return -1;
             }
-            // Returns the current id value even when constructing the counter threw and nothing
-            // was added.
             return m_counterId;
         }
 

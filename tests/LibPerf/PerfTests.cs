@@ -29,6 +29,16 @@ namespace Tests.LibPerf
             Assert.InRange(Perf.Get(id, Perf.ValType.MoyRoll), Perf.Get(id, Perf.ValType.MinRoll), Perf.Get(id, Perf.ValType.MaxRoll));
             Assert.InRange(Perf.Get(id, Perf.ValType.MoyRef), Perf.Get(id, Perf.ValType.MinRef), Perf.Get(id, Perf.ValType.MaxRef));
             Assert.Equal(-1, Perf.Get(-5, Perf.ValType.Curr));
+            Assert.Equal(-1, Perf.AddCounter("Processor", "", "_Total"));
+        }
+
+        [Fact]
+        public void RollingValuesCoverTheLastTenSamples()
+        {
+            Type type = typeof(Perf).Assembly.GetType("LibPerf.Counter");
+            object counter = Activator.CreateInstance(type, 1, null);
+            for (int i = 1; i <= 11; i++) type.GetMethod("AddValue").Invoke(counter, new object[] { (float)i });
+            Assert.Equal(new[] { 2f, 6.5f, 11f, 1f }, new[] { "MinRoll", "MoyRoll", "MaxRoll", "MinRef" }.Select(p => (float)type.GetProperty(p).GetValue(counter)));
         }
 
         [Fact]
@@ -42,8 +52,9 @@ namespace Tests.LibPerf
                 CPerf perf = new CPerf("Processor", "% Processor Time", "_Total");
                 perf.SetAlarm("never", Perf.ValType.MinRef, Perf.OpType.Inf, -1);
                 perf.SetAlarm("always", Perf.ValType.MaxRoll, Perf.OpType.SupEq, -1);
-                Assert.True(WaitFor(() => names.Count > 0));
-                Assert.Equal("always MaxRoll SupEq -1", names[0]);
+                perf.SetAlarm("current", Perf.ValType.Curr, Perf.OpType.SupEq, -1);
+                Assert.True(WaitFor(() => names.Contains("current Curr SupEq -1")));
+                Assert.Contains("always MaxRoll SupEq -1", names.ToArray());
                 Assert.DoesNotContain("never MinRef Inf -1", names.ToArray());
             }
             finally { Perf.m_alarm -= handler; }
