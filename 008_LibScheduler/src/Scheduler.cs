@@ -120,19 +120,22 @@ namespace LibScheduler
 				{
 					return;
 				}
-				if (_state.obj != null)
+				// An Add made from OnTop selects anew, so the item that fires is kept here; a timer
+				// left over from such an Add finds its item not yet due and only rearms.
+				Schedulable obj = _state.obj;
+				if (obj != null && obj.Next(false) <= DateTime.Now)
 				{
 					// The item fires while the lock is held, so a slow OnTop delays Add, Remove
 					// and Stop.
-					_state.obj.Throw();
+					obj.Throw();
 					
-					if (_state.obj.IsRemovable())
+					if (obj.IsRemovable())
 					{
-						_state.scheduler.taskList.Remove(_state.obj);
+						_state.scheduler.taskList.Remove(obj);
 					}
 					else
 					{
-						_state.obj.Next(true);
+						obj.Next(true);
 					}
 				}
 				if (_state.scheduler != null)

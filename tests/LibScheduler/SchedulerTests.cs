@@ -10,7 +10,9 @@ namespace Tests.LibScheduler
         class Job : Schedulable
         {
             public int Count;
-            public override void OnTop() { Interlocked.Increment(ref Count); }
+            public DateTime At;
+            public Action Top;
+            public override void OnTop() { At = DateTime.Now; Interlocked.Increment(ref Count); if (Top != null) Top(); }
         }
 
         static bool WaitFor(Func<bool> done)
@@ -66,6 +68,26 @@ namespace Tests.LibScheduler
             Thread.Sleep(500);
             Assert.Equal(0, removed.Count);
             Assert.Equal(0, last.Count);
+        }
+
+        [Fact]
+        public void JobsAddedFromOnTopFireOnceAtTheirDate()
+        {
+            Scheduler scheduler = new Scheduler();
+            Job first = new Job(), past = new Job(), later = new Job();
+            first.SetDelay(TimeSpan.FromMilliseconds(100));
+            first.Top = () =>
+            {
+                past.SetDate(DateTime.Now.AddSeconds(-1));
+                scheduler.Add(past);
+                later.SetDelay(TimeSpan.FromMilliseconds(300));
+                scheduler.Add(later);
+            };
+            scheduler.Add(first);
+            Assert.True(WaitFor(() => later.Count == 1));
+            Thread.Sleep(200);
+            Assert.Equal(new[] { 1, 1, 1 }, new[] { first.Count, past.Count, later.Count });
+            Assert.True(later.At >= later.Next(false));
         }
     }
 }
