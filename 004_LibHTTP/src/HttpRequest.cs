@@ -142,7 +142,7 @@ namespace LibHTTP
                     m_webRequest.Referer = m_Referer;
                 }
 
-                if (m_Referer.Length > 0)
+                if (m_Connection.Length > 0)
                 {
                     if (m_Connection.CompareTo("Keep-Alive") == 0)
                     {

@@ -10,20 +10,21 @@ namespace Tests.LibHTTP
 {
     public class HttpRequestTests
     {
-        // Answers one request on a free loopback port with the given status and body, keeping
-        // the request's head for the test.
+        // Answers requests (one by default) on a free loopback port with the given status and
+        // body, keeping the last request's head for the test.
         class OneShotServer
         {
             readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             public string Head;
             public int Port;
 
-            public OneShotServer(string status)
+            public OneShotServer(string status, int requests = 1)
             {
                 listener.Start();
                 Port = ((IPEndPoint)listener.LocalEndpoint).Port;
                 new Thread(() =>
                 {
+                    for (int i = 0; i < requests; i++)
                     using (TcpClient client = listener.AcceptTcpClient())
                     {
                         NetworkStream stream = client.GetStream();
@@ -81,6 +82,25 @@ namespace Tests.LibHTTP
             request = Request(port);
             request.Go();
             Assert.Equal(1, request.Error);
+        }
+
+        [Fact]
+        public void ConnectionHeaderIsSentWithoutAReferer()
+        {
+            // Mono sends its own keep-alive on the first request to a server, before it knows the
+            // server speaks HTTP/1.1, so the header is looked for on the second.
+            OneShotServer server = new OneShotServer("200 OK", 2);
+            foreach (string connection in new[] { "", "Upgrade" })
+            {
+                HttpRequest request = new HttpRequest();
+                request.Method = "GET";
+                request.Uri = "/";
+                request.AddHeader("Host", "127.0.0.1:" + server.Port);
+                request.AddHeader("Connection", connection);
+                request.Go();
+                Assert.Equal(0, request.Error);
+            }
+            Assert.Contains("\r\nConnection: Upgrade\r\n", server.Head);
         }
     }
 }
