@@ -58,5 +58,14 @@ namespace Tests.LibCommon
             Assert.Equal(3, process.ExitCode);
             Directory.Delete(dir, true);
         }
+
+        [Fact]
+        public void WarningAloneDoesNotFailACompile()
+        {
+            CompilerResults results = null;
+            Assembly assembly = new AssemblyGenerator("public class W { public static int M() { int unused = 1; return 2; } }").CreateMemoryDLLFromSource("C#", ref results);
+            Assert.Equal(2, AssemblyGenerator.RunScript(assembly, "M", null, "W"));
+            Assert.True(results.Errors[0].IsWarning);
+        }
     }
 }

@@ -163,8 +163,7 @@ namespace ScriptEngine
 			// 4) With everything configured, invoke the compilation step...
 			results = compiler.CompileAssemblyFromSource(myParameters, script);
 
-			// Warnings also count in Errors, so any warning makes this return null.
-			if (results.Errors.Count > 0)
+			if (results.Errors.HasErrors)
 			{
                 foreach ( System.CodeDom.Compiler.CompilerError error in results.Errors)
                 {
@@ -242,7 +241,7 @@ namespace ScriptEngine
             // 4) With everything configured, invoke the compilation step...
             results = compiler.CompileAssemblyFromSourceBatch(myParameters, source);
 
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
                 foreach (System.CodeDom.Compiler.CompilerError error in results.Errors)
                 {
@@ -318,7 +317,7 @@ namespace ScriptEngine
             // 4) With everything configured, invoke the compilation step...
             results = compiler.CompileAssemblyFromFile(myParameters, source);
 
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
                 foreach (System.CodeDom.Compiler.CompilerError error in results.Errors)
                 {
@@ -393,7 +392,7 @@ namespace ScriptEngine
             // 4) With everything configured, invoke the compilation step...
             results = compiler.CompileAssemblyFromFileBatch(myParameters, source);
 
-            if (results.Errors.Count > 0)
+            if (results.Errors.HasErrors)
             {
                 foreach (System.CodeDom.Compiler.CompilerError error in results.Errors)
                 {
