@@ -441,7 +441,7 @@ namespace Capturer
 			if(treeView1.SelectedNode!=null && treeView1.SelectedNode.Tag.GetType()==typeof(SFile))
 			{
 				SFile file = (SFile)treeView1.SelectedNode.Tag;
-				treeView1.Nodes.Remove(treeView1.SelectedNode);
+				treeView1.SelectedNode.Remove();
 				m_test.Files.Remove(file);
 			}
 		}

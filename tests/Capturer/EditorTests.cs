@@ -48,7 +48,7 @@ namespace Tests.Capturer
         }
 
         [Fact]
-        public void ExplorerRefusesASecondFileOfTheSameNameInAnyCase()
+        public void ExplorerRefusesASecondFileOfTheSameNameInAnyCaseAndDeletesOne()
         {
             using (Form host = new Form())
             {
@@ -66,11 +66,17 @@ namespace Tests.Capturer
                 Assert.True(explorer.AddFile(NewFile("/tmp", "Main.cs", null)));
                 Assert.False(explorer.AddFile(NewFile("/tmp", "MAIN.CS", null)));
                 Assert.Single(test.Files);
+
+                TreeView tree = Ui.Field<TreeView>(explorer, "treeView1");
+                tree.SelectedNode = tree.Nodes[0].Nodes[0];
+                Ui.Field<MenuItem>(explorer, "menuItemDelete").PerformClick();
+                Assert.Empty(test.Files);
+                Assert.Empty(tree.Nodes[0].Nodes);
             }
         }
 
         /// <summary>Types each character as the keyboard does: a WM_CHAR message to the editor's text box.</summary>
-        static void Type(FileDoc doc, string keys)
+        internal static void Type(FileDoc doc, string keys)
         {
             Control box = Ui.Find(doc.scintillaControl1, c => c is TextBox);
             MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
