@@ -6,6 +6,7 @@ using System;
 using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
+using System.Drawing.Text;
 using System.Windows.Forms;
 
 namespace Dev4Arabs
@@ -113,6 +114,8 @@ namespace Dev4Arabs
 				e.Graphics.DrawString("\u2713", SystemInformation.MenuFont, SystemBrushes.MenuText, r.Left + 5, r.Top + 3);
 			Brush brush = !item.Enabled ? SystemBrushes.GrayText : (selected ? SystemBrushes.HighlightText : SystemBrushes.MenuText);
 			StringFormat format = new StringFormat();
+			// The & of a mnemonic is not drawn; the letter after it is underlined.
+			format.HotkeyPrefix = HotkeyPrefix.Show;
 			format.LineAlignment = StringAlignment.Center;
 			RectangleF text = new RectangleF(r.Left + 28, r.Top, r.Width - 32, r.Height);
 			e.Graphics.DrawString(item.Text, SystemInformation.MenuFont, brush, text, format);
