@@ -1,5 +1,6 @@
 using System;
 using System.CodeDom.Compiler;
+using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Printing;
 using System.IO;
@@ -163,12 +164,43 @@ namespace Capturer
 			menuPrint.Enabled = dockPanel.ActiveDocument is FileDoc;
 		}
 
+		/// <summary>
+		/// Windows opens a shortcut's menu (raising its Popup) before running the command; Mono
+		/// doesn't, so the commands' state is set here first.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			menu_Popup(this, EventArgs.Empty);
+			return base.ProcessCmdKey(ref msg, keyData);
+		}
+
+		/// <summary>
+		/// The open documents are closed first, each asking to save its changes.
+		/// </summary>
+		protected override void OnClosing(CancelEventArgs e)
+		{
+			foreach (DockContent document in dockPanel.Documents)
+				document.Close();
+			base.OnClosing(e);
+		}
+
+		/// <summary>
+		/// The views show the test now open: its properties, and no errors of an earlier build.
+		/// </summary>
+		private void ShowTest()
+		{
+			propertyGrid.SelectedObject = explorer.Test;
+			listErrors.Items.Clear();
+		}
+
 		private void menuOpen_Click(object sender, EventArgs e)
 		{
 			OpenFileDialog dialog = new OpenFileDialog();
 			dialog.Filter = "Test (*.xml)|*.xml";
-			if (dialog.ShowDialog(this) == DialogResult.OK)
-				explorer.LoadTest(dialog.FileName);
+			if (dialog.ShowDialog(this) != DialogResult.OK)
+				return;
+			explorer.LoadTest(dialog.FileName);
+			ShowTest();
 		}
 
 		private void menuSave_Click(object sender, EventArgs e)
@@ -180,7 +212,10 @@ namespace Capturer
 		{
 			UploadForm dialog = new UploadForm();
 			if (dialog.ShowDialog(this) == DialogResult.OK && dialog.Test != null)
+			{
 				explorer.Test = dialog.Test;
+				ShowTest();
+			}
 		}
 
 		/// <summary>

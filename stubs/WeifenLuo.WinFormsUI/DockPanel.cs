@@ -1,10 +1,12 @@
 // Stand-in for the WeifenLuo.WinFormsUI docking library (the old DockPanel Suite API, not served by
 // any registry in this form): DockContent, DockPanel and DockState, only the members the Capturer
-// uses. A DockPanel keeps side panes (left, right, bottom) and a tab control for documents; a
-// DockContent is a Form shown inside it without its own frame.
+// uses. A DockPanel keeps side panes (left, right, bottom) and a tab control for documents, with a
+// button that closes the active document; a DockContent is a Form shown inside it without its own
+// frame.
 using System;
 using System.Collections;
 using System.ComponentModel;
+using System.Drawing;
 using System.Windows.Forms;
 
 namespace WeifenLuo.WinFormsUI
@@ -94,14 +96,21 @@ namespace WeifenLuo.WinFormsUI
 		private TabControl m_documents = new TabControl();
 		private Hashtable m_panes = new Hashtable();
 		private ArrayList m_contents = new ArrayList();
+		private Button m_close = new Button();
 
-		private MainMenu m_formMenu = null;
+		private ArrayList m_merged = new ArrayList();
 
 		public DockPanel()
 		{
 			m_documents.Dock = DockStyle.Fill;
 			m_documents.SelectedIndexChanged += new EventHandler(documents_SelectedIndexChanged);
 			Controls.Add(m_documents);
+			m_close.Text = "x";
+			m_close.FlatStyle = FlatStyle.Flat;
+			m_close.Size = new Size(22, 22);
+			m_close.Visible = false;
+			m_close.Click += new EventHandler(close_Click);
+			Controls.Add(m_close);
 		}
 
 		/// <summary>
@@ -168,6 +177,11 @@ namespace WeifenLuo.WinFormsUI
 			m_contents.Remove(content);
 			if (content.Parent is TabPage)
 			{
+				// Under Mono, TabControl throws when the selected last tab goes while the form's
+				// active control is in it, so the tabs themselves take it first.
+				Form form = FindForm();
+				if (form != null && content.Parent.Contains(form.ActiveControl))
+					form.ActiveControl = m_documents;
 				m_documents.TabPages.Remove((TabPage)content.Parent);
 				documents_SelectedIndexChanged(this, EventArgs.Empty);
 			}
@@ -182,6 +196,13 @@ namespace WeifenLuo.WinFormsUI
 			else if (content.Parent != null)
 				content.BringToFront();
 			documents_SelectedIndexChanged(this, EventArgs.Empty);
+		}
+
+		protected override void OnLayout(LayoutEventArgs e)
+		{
+			base.OnLayout(e);
+			// The close button sits at the right end of the document tabs.
+			m_close.Location = new Point(m_documents.Right - m_close.Width - 2, m_documents.Top + 1);
 		}
 
 		private Control Pane(DockState state)
@@ -211,24 +232,37 @@ namespace WeifenLuo.WinFormsUI
 
 		/// <summary>
 		/// The menu of the selected document, if it has one, is merged into its form's menu, as an
-		/// MDI child's menu is.
+		/// MDI child's menu is. The form keeps its own items, so their state stays the one shown;
+		/// the items the merge added (MenuMerge.Add) are taken out again for the next document.
 		/// </summary>
 		private void documents_SelectedIndexChanged(object sender, EventArgs e)
 		{
+			m_close.Visible = m_documents.TabCount > 0;
+			m_close.BringToFront();
 			Form form = FindForm();
-			if (form == null)
+			if (form == null || form.Menu == null)
 				return;
-			if (m_formMenu == null)
-				m_formMenu = form.Menu;
+			foreach (MenuItem item in m_merged)
+				form.Menu.MenuItems.Remove(item);
+			m_merged.Clear();
 			DockContent content = ActiveDocument;
-			if (m_formMenu == null || content == null || content.Menu == null)
-			{
-				form.Menu = m_formMenu;
+			if (content == null || content.Menu == null)
 				return;
-			}
-			MainMenu merged = m_formMenu.CloneMenu();
-			merged.MergeMenu(content.Menu);
-			form.Menu = merged;
+			ArrayList before = new ArrayList(form.Menu.MenuItems);
+			form.Menu.MergeMenu(content.Menu);
+			foreach (MenuItem item in form.Menu.MenuItems)
+				if (!before.Contains(item))
+					m_merged.Add(item);
+		}
+
+		/// <summary>
+		/// Closes the active document as its tab's close button does: its Closing comes first.
+		/// </summary>
+		private void close_Click(object sender, EventArgs e)
+		{
+			DockContent content = ActiveDocument;
+			if (content != null)
+				content.Close();
 		}
 
 		private void content_TextChanged(object sender, EventArgs e)

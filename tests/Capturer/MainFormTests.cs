@@ -1,15 +1,18 @@
 using System;
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Drawing.Printing;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security;
 using System.Threading;
 using System.Windows.Forms;
 using Capturer;
 using CommonGui;
+using WeifenLuo.WinFormsUI;
 using Xunit;
 
 namespace Tests.Capturer
@@ -38,6 +41,30 @@ namespace Tests.Capturer
             Ui.Field<MenuItem>(form, menu).PerformClick();
         }
 
+        /// <summary>An item of the menu bar as shown, once its menu has opened (raising its Popup).</summary>
+        static MenuItem Shown(MainForm form, string menu, string item)
+        {
+            MenuItem top = form.Menu.MenuItems.Cast<MenuItem>().First(m => m.Text == menu);
+            typeof(MenuItem).GetMethod("OnPopup", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(top, new object[] { EventArgs.Empty });
+            return top.MenuItems.Cast<MenuItem>().First(m => m.Text == item);
+        }
+
+        /// <summary>A key pressed while the control has the focus, as the form's message loop hands it on.</summary>
+        static bool Key(Control focus, Keys keys)
+        {
+            object[] args = { Message.Create(focus.Handle, 0x0100, (IntPtr)(keys & Keys.KeyCode), IntPtr.Zero), keys };
+            return (bool)typeof(Control).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(focus, args);
+        }
+
+        /// <summary>A double click on a file of the test explorer, which opens its editor.</summary>
+        static FileDoc Edit(MainForm form, string file)
+        {
+            TreeView tree = Ui.Field<TreeView>(Explorer(form), "treeView1");
+            tree.SelectedNode = tree.Nodes[0].Nodes.Cast<TreeNode>().First(n => n.Text == file);
+            typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { EventArgs.Empty });
+            return (FileDoc)Ui.Field<DockPanel>(form, "dockPanel").ActiveDocument;
+        }
+
         static Button ButtonOf(Form form, string text)
         {
             return (Button)Ui.Find(form, c => c is Button && c.Text == text);
@@ -60,7 +87,7 @@ namespace Tests.Capturer
                 Ui.Find(dialog, c => c is ComboBox && ((ComboBox)c).DropDownStyle == ComboBoxStyle.DropDown).Text = xml;
                 ButtonOf(dialog, "Open").PerformClick();
             });
-            Click(form, "menuOpen");
+            Shown(form, "&File", "&Open test...").PerformClick();
         }
 
         [Fact]
@@ -70,6 +97,7 @@ namespace Tests.Capturer
             {
                 Open(form, Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../examples/Hello/Hello.xml")));
                 Assert.Equal("Hello", Explorer(form).Test.Name);
+                Assert.Same(Explorer(form).Test, Ui.Field<PropertyGrid>(form, "propertyGrid").SelectedObject);
 
                 Click(form, "menuBuild");
                 StatusBar status = Ui.Field<StatusBar>(form, "statusBar");
@@ -79,7 +107,66 @@ namespace Tests.Capturer
                 Click(form, "menuRun");
                 Assert.True(Ui.Until(() => status.Text == "Process ended"));
                 Assert.False(Explorer(form).InProcess);
+
+                FileDoc doc = Edit(form, "Hello.cs");
+                int pages = 0;
+                Ui.WhenShown(f => f is PrintPreviewDialog, preview =>
+                {
+                    PreviewPrintController controller = new PreviewPrintController();
+                    PrintDocument document = ((PrintPreviewDialog)preview).Document;
+                    document.PrintController = controller;
+                    document.Print();
+                    pages = controller.GetPreviewPageInfo().Length;
+                    preview.Close();
+                });
+                MenuItem print = Shown(form, "&File", "&Print preview...");
+                Assert.True(print.Enabled);
+                print.PerformClick();
+                Assert.Equal(1, pages);
             }
+        }
+
+        [Fact]
+        public void ShortcutsRunAndStopFromAnEditorAndClosingAsksToSaveIt()
+        {
+            string dir = Ui.TempDir();
+            STest test = new STest();
+            test.Name = "Wait";
+            test.Path = dir;
+            File.WriteAllText(Path.Combine(dir, "Main.cs"), "class M { static void Main() { System.Threading.Thread.Sleep(60000); } }");
+            SFile main = new SFile();
+            main.Name = "Main.cs";
+            main.Path = dir;
+            main.SetFileTypeFromExtension();
+            test.Files.Add(main);
+            test.Save();
+
+            MainForm form = Start();
+            Open(form, Path.Combine(dir, "Wait.xml"));
+            Assert.False(Shown(form, "&Test", "S&top").Enabled);
+            FileDoc doc = Edit(form, "Main.cs");
+            Shown(form, "&Test", "&Build").PerformClick();
+            Control editor = Ui.Find(doc.scintillaControl1, c => c is TextBox);
+            Assert.True(Key(editor, Keys.F5));
+            Assert.True(Explorer(form).InProcess);
+            Assert.True(Key(editor, Keys.Shift | Keys.F5));
+            Assert.True(Ui.Until(() => Ui.Field<StatusBar>(form, "statusBar").Text == "Process ended"));
+            Assert.True(Shown(form, "&Test", "&Run").Enabled);
+
+            doc.scintillaControl1.SetSel(0, 0);
+            form.Activate();
+            editor.Focus();
+            EditorTests.Type(doc, "//");
+            bool asked = false;
+            Ui.WhenShown(f => f.GetType().Name == "MessageBoxForm" && ButtonOf(f, "Yes") != null, box => { asked = true; ButtonOf(box, "Yes").PerformClick(); });
+            Exception thrown = null;
+            ThreadExceptionEventHandler failed = (sender, e) => thrown = e.Exception;
+            Application.ThreadException += failed;
+            form.Close();
+            Application.ThreadException -= failed;
+            Assert.Null(thrown);
+            Assert.True(asked);
+            Assert.StartsWith("//class M", File.ReadAllText(Path.Combine(dir, "Main.cs")));
         }
 
         static SqlConnectionStringBuilder Cnx
