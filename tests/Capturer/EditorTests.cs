@@ -14,7 +14,7 @@ namespace Tests.Capturer
     [Collection("Capturer forms")]
     public class EditorTests
     {
-        static SFile NewFile(string dir, string name, string content)
+        internal static SFile NewFile(string dir, string name, string content)
         {
             if (content != null)
                 File.WriteAllText(Path.Combine(dir, name), content);

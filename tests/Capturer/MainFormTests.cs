@@ -133,12 +133,7 @@ namespace Tests.Capturer
             STest test = new STest();
             test.Name = "Wait";
             test.Path = dir;
-            File.WriteAllText(Path.Combine(dir, "Main.cs"), "class M { static void Main() { System.Threading.Thread.Sleep(60000); } }");
-            SFile main = new SFile();
-            main.Name = "Main.cs";
-            main.Path = dir;
-            main.SetFileTypeFromExtension();
-            test.Files.Add(main);
+            test.Files.Add(EditorTests.NewFile(dir, "Main.cs", "class M { static void Main() { System.Threading.Thread.Sleep(60000); } }"));
             test.Save();
 
             MainForm form = Start();
@@ -187,14 +182,7 @@ namespace Tests.Capturer
             test.Path = dir;
             test.Date = DateTime.Today;
             foreach (string file in new[] { "Main.cs", "notes.txt" })
-            {
-                File.WriteAllText(Path.Combine(dir, file), "content of " + file);
-                SFile sfile = new SFile();
-                sfile.Name = file;
-                sfile.Path = dir;
-                sfile.SetFileTypeFromExtension();
-                test.Files.Add(sfile);
-            }
+                test.Files.Add(EditorTests.NewFile(dir, file, "content of " + file));
             test.Save();
 
             using (MainForm form = Start())
