@@ -22,7 +22,7 @@ namespace Scintilla
 		private Panel m_margin = new Panel();
 		private ListBox m_list = new ListBox();
 		private ToolTip m_tip = new ToolTip();
-		private int m_listLength = 0;
+		private int m_listStart = 0;
 
 		private Stack m_undo = new Stack();
 		private Stack m_redo = new Stack();
@@ -430,8 +430,9 @@ namespace Scintilla
 		}
 
 		/// <summary>
-		/// Lists the words of itemList (separated by AutoCSeparator) below the caret; the chosen one
-		/// replaces the lenEntered characters before the caret.
+		/// Lists the words of itemList (separated by AutoCSeparator) below the caret. The list stands
+		/// for the text from its start, lenEntered characters before the caret, to the caret; the
+		/// chosen word replaces that text.
 		/// </summary>
 		public void AutoCShow(int lenEntered, string itemList)
 		{
@@ -444,12 +445,40 @@ namespace Scintilla
 				m_list.Visible = false;
 				return;
 			}
-			m_listLength = lenEntered;
-			m_list.SelectedIndex = 0;
+			m_listStart = CurrentPos - lenEntered;
 			Point p = CaretPoint(CurrentPos);
 			m_list.Location = new Point(m_text.Left + p.X, m_text.Top + p.Y + Font.Height + 2);
 			m_list.Visible = true;
 			m_list.BringToFront();
+			AutoCSelect();
+		}
+
+		/// <summary>
+		/// Selects the first word that starts with the text from the list's start to the caret. The
+		/// list hides when the caret is before its start (IsAutoCGetCancelAtStart) or no word
+		/// matches (IsAutoCGetAutoHide).
+		/// </summary>
+		private void AutoCSelect()
+		{
+			int caret = CurrentPos;
+			if (caret < m_listStart && IsAutoCGetCancelAtStart)
+			{
+				m_list.Visible = false;
+				return;
+			}
+			int start = Math.Max(0, Math.Min(m_listStart, caret));
+			string entered = m_text.Text.Substring(start, caret - start);
+			StringComparison comparison = IsAutoCGetIgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+			for (int i = 0; i < m_list.Items.Count; i++)
+			{
+				if (((string)m_list.Items[i]).StartsWith(entered, comparison))
+				{
+					m_list.SelectedIndex = i;
+					return;
+				}
+			}
+			if (IsAutoCGetAutoHide)
+				m_list.Visible = false;
 		}
 
 		private Point CaretPoint(int pos)
@@ -465,8 +494,7 @@ namespace Scintilla
 			m_list.Visible = false;
 			if (word == null)
 				return;
-			int caret = CurrentPos;
-			SetSel(caret - m_listLength, caret);
+			SetSel(m_listStart, CurrentPos);
 			m_text.SelectedText = word;
 			m_text.Focus();
 		}
@@ -549,6 +577,8 @@ namespace Scintilla
 			m_pendingChar = '\0';
 			if (typed != '\0' && CharAdded != null)
 				CharAdded(this, typed);
+			if (m_list.Visible)
+				AutoCSelect();
 			m_margin.Invalidate();
 		}
 

@@ -75,13 +75,18 @@ namespace Tests.Capturer
             }
         }
 
-        /// <summary>Types each character as the keyboard does: a WM_CHAR message to the editor's text box.</summary>
+        /// <summary>Types each character as the keyboard does: a WM_CHAR message to the editor's text box,
+        /// after a WM_KEYDOWN for Enter.</summary>
         internal static void Type(FileDoc doc, string keys)
         {
             Control box = Ui.Find(doc.scintillaControl1, c => c is TextBox);
             MethodInfo wndProc = typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance);
             foreach (char c in keys)
+            {
+                if (c == '\r')
+                    wndProc.Invoke(box, new object[] { Message.Create(box.Handle, 0x0100, (IntPtr)Keys.Enter, IntPtr.Zero) });
                 wndProc.Invoke(box, new object[] { Message.Create(box.Handle, 0x0102, (IntPtr)c, IntPtr.Zero) });
+            }
             Application.DoEvents();
         }
 
@@ -121,6 +126,9 @@ namespace Tests.Capturer
                 doc.SaveDoc();
                 Assert.Equal("class A {}\npu", File.ReadAllText(Path.Combine(dir, "a.cs")));
                 Assert.False(doc.Modified);
+
+                Type(doc, " string s = null;\r");
+                Assert.Matches(@"\npu string s = null;\r?\n$", doc.scintillaControl1.Text);
 
                 Type(doc, " HttpRequest.");
                 Assert.Contains("AddHeader", Completion(doc));
