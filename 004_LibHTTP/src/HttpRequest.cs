@@ -169,6 +169,11 @@ namespace LibHTTP
                         // places to look include web servers, cache servers, firewalls, and
                         // proxy servers.
                     }
+                    else if (String.Compare(m_Connection, "close", true) == 0)
+                    {
+                        // The Connection property refuses close; KeepAlive sends it.
+                        m_webRequest.KeepAlive = false;
+                    }
                     else
                     {
                         m_webRequest.Connection = m_Connection;
@@ -194,6 +199,11 @@ namespace LibHTTP
             }
             catch (WebException e)
             {
+                // An error status carries its response, which holds the connection until closed.
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }
                 // Error codes are 0 for success, 2 for a timeout and 1 for any other failure.
                 // Error is cleared at the start of every call.
                 if (e.Status == WebExceptionStatus.Timeout)

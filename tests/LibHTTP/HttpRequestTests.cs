@@ -88,9 +88,9 @@ namespace Tests.LibHTTP
         public void ConnectionHeaderIsSentWithoutAReferer()
         {
             // Mono sends its own keep-alive on the first request to a server, before it knows the
-            // server speaks HTTP/1.1, so the header is looked for on the second.
-            OneShotServer server = new OneShotServer("200 OK", 2);
-            foreach (string connection in new[] { "", "Upgrade" })
+            // server speaks HTTP/1.1, so the header is looked for on the last; close must not fail.
+            OneShotServer server = new OneShotServer("200 OK", 3);
+            foreach (string connection in new[] { "", "close", "Upgrade" })
             {
                 HttpRequest request = new HttpRequest();
                 request.Method = "GET";
@@ -99,6 +99,7 @@ namespace Tests.LibHTTP
                 request.AddHeader("Connection", connection);
                 request.Go();
                 Assert.Equal(0, request.Error);
+                Assert.Equal("hello", request.GetResponseString());
             }
             Assert.Contains("\r\nConnection: Upgrade\r\n", server.Head);
         }
