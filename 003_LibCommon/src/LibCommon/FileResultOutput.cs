@@ -33,11 +33,10 @@ namespace LibCommon
             rwl.AcquireWriterLock(5000);
             try
 			{
-				// Closed only on success; if Write throws, the file handle stays open until
-				// finalised.
-				StreamWriter sw = new StreamWriter(FileName(), true);
-				sw.Write(resLine);
-				sw.Close();
+				using (StreamWriter sw = new StreamWriter(FileName(), true))
+				{
+					sw.Write(resLine);
+				}
 			}
 
 			catch (Exception e)
