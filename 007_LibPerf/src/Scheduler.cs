@@ -41,6 +41,7 @@ namespace LibPerf
                 {
                     m_counterId++;
                     m_state.m_counters.Add(new Counter(m_counterId, pc));
+                    return m_counterId;
                 }
             }
             catch (Exception e)
@@ -48,7 +49,6 @@ namespace LibPerf
                 Console.WriteLine(e.Message);
                 return -1;
             }
-            return m_counterId;
         }
 
         public bool RemoveCounter(int id)
@@ -163,8 +163,16 @@ namespace LibPerf
             {
                 foreach (Counter c in m_state.m_counters)
                 {
-                    val = c.PerfCounter.NextValue();
-                    c.AddValue(val);
+                    try
+                    {
+                        val = c.PerfCounter.NextValue();
+                        c.AddValue(val);
+                    }
+                    catch (Exception e)
+                    {
+                        // A counter whose instance is gone skips this sample; the others go on.
+                        Console.WriteLine(e.Message);
+                    }
                 }
 
                 // A tick can still arrive after Stop, so the timer is disposed here too if a stop
