@@ -75,11 +75,12 @@ namespace LibScheduler
 			}
 			else
 			{
-				// The cast overflows for delays longer than about 24.8 days.
+				// A delay longer than about 24.8 days is armed for that long; Run then finds the
+				// item not yet due and rearms.
 				m_state.m_timer = new Timer(
 					TimerCB,
 					m_state,
-					(Int32)span.TotalMilliseconds,
+					(Int32)Math.Min(span.TotalMilliseconds, Int32.MaxValue),
 					Timeout.Infinite
 				);
 			}

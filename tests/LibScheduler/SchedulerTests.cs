@@ -25,7 +25,9 @@ namespace Tests.LibScheduler
         public void DatedAndDelayedJobsFireOnceAndAreDropped()
         {
             Scheduler scheduler = new Scheduler();
-            Job dated = new Job(), delayed = new Job();
+            Job dated = new Job(), delayed = new Job(), far = new Job();
+            far.SetDate(DateTime.Now.AddDays(30));
+            scheduler.Add(far);
             dated.SetDate(DateTime.Now.AddMilliseconds(100));
             delayed.SetDelay(TimeSpan.FromMilliseconds(200));
             scheduler.Add(dated);
@@ -34,7 +36,7 @@ namespace Tests.LibScheduler
             Thread.Sleep(300);
             Assert.Equal(1, dated.Count);
             Assert.Equal(1, delayed.Count);
-            Assert.Empty(scheduler.taskList);
+            Assert.Equal(new object[] { far }, scheduler.taskList.ToArray());
         }
 
         [Fact]
