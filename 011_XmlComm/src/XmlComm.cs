@@ -60,11 +60,11 @@ public struct XmlDataFileStruct
 		{
 			StringReader stringReader = new StringReader(text);
 			reader = new XmlTextReader(stringReader);
-			// Every node named "file" adds one record. Records parsed before a parse error are
+			// Every "file" start tag adds one record. Records parsed before a parse error are
 			// kept and returned; the error is only written to the console.
 			while (reader.Read())
 			{
-				if(reader.Name == "file")
+				if(reader.Name == "file" && reader.NodeType == XmlNodeType.Element)
 				{
 					XmlDataFileStruct drow;
 					drow = new XmlDataFileStruct();
@@ -106,7 +106,7 @@ public struct XmlDataFileStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "file")
+				if(reader.Name == "file" && reader.NodeType == XmlNodeType.Element)
 				{
 					// Convert.ToInt32 turns a missing attribute (null) into 0. A non-numeric value
 					// throws, which is caught below and logged, leaving the fields read so far in
@@ -346,7 +346,7 @@ public struct XmlDataInjectorStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "injector")
+				if(reader.Name == "injector" && reader.NodeType == XmlNodeType.Element)
 				{
 					// Every field is assigned before the Add, which C# requires for a struct
 					// declared without new.
@@ -386,7 +386,7 @@ public struct XmlDataInjectorStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "injector")
+				if(reader.Name == "injector" && reader.NodeType == XmlNodeType.Element)
 				{
 					this.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					this.url = reader.GetAttribute("url");
@@ -614,7 +614,7 @@ public struct XmlDataPerfAlarmStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "perfalarm")
+				if(reader.Name == "perfalarm" && reader.NodeType == XmlNodeType.Element)
 				{
 					XmlDataPerfAlarmStruct drow;
 					drow.id = System.Convert.ToInt32(reader.GetAttribute("id"));
@@ -651,7 +651,7 @@ public struct XmlDataPerfAlarmStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "perfalarm")
+				if(reader.Name == "perfalarm" && reader.NodeType == XmlNodeType.Element)
 				{
 					this.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					this.name = reader.GetAttribute("name");

@@ -49,9 +49,8 @@ namespace XmlComm {
 
 				while(reader.Read())
 				{
-					// Name also matches the end tag, but an end tag has no attributes, so a
-					// non-empty element would be added a second time with id 0 and null strings.
-					if(reader.Name == "performance")
+					// Only the start tag is read: an end tag has the same name but no attributes.
+					if(reader.Name == "performance" && reader.NodeType == XmlNodeType.Element)
 					{
 						XmlDataPerformanceStruct s = new XmlDataPerformanceStruct();
 						// A missing attribute converts to 0 here, because Convert.ToInt32 maps a
@@ -98,7 +97,7 @@ namespace XmlComm {
 				while(reader.Read())
 				{
 					// If several performance elements are present, the last one read wins.
-					if(reader.Name == "performance")
+					if(reader.Name == "performance" && reader.NodeType == XmlNodeType.Element)
 					{
 						this.id = Convert.ToInt32(reader.GetAttribute("id"));
 						this.name = reader.GetAttribute("name");

@@ -44,10 +44,8 @@ namespace XmlComm {
 
 				while(reader.Read())
 				{
-					// As with the other readers, an end tag also matches Name, so a non-empty run
-					// element is also read a second time from its end tag, with id 0 and null
-					// strings.
-					if(reader.Name == "run")
+					// Only the start tag is read: an end tag has the same name but no attributes.
+					if(reader.Name == "run" && reader.NodeType == XmlNodeType.Element)
 					{
 						XmlDataRunStruct s = new XmlDataRunStruct();
 						s.id = Convert.ToInt32(reader.GetAttribute("id"));
@@ -94,7 +92,7 @@ namespace XmlComm {
 
 				while(reader.Read())
 				{
-					if(reader.Name == "run")
+					if(reader.Name == "run" && reader.NodeType == XmlNodeType.Element)
 					{
 						this.id = Convert.ToInt32(reader.GetAttribute("id"));
 						this.testId = Convert.ToInt32(reader.GetAttribute("testid"));

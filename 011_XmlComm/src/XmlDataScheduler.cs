@@ -39,10 +39,8 @@ namespace XmlComm {
 				// named in the message.
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					// The reader also reports end tags under this name, but GetAttribute returns
-					// null on an end tag, so those nodes could add extra zero-filled records. Only
-					// self-closing elements, as written by ToArrayXml, avoid this.
-					if(reader.Name=="scheduler"){
+					// Only start tags are read: an end tag has the same name but no attributes.
+					if(reader.Name=="scheduler" && reader.NodeType==XmlNodeType.Element){
 						XmlDataSchedulerStruct xml=new XmlDataSchedulerStruct();
 						xml.id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						xml.day=System.Convert.ToInt32(reader.GetAttribute("day"));
@@ -79,9 +77,8 @@ namespace XmlComm {
 				reader=new XmlTextReader( stringReader );
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					// An end tag with this name would reset every field to 0, because GetAttribute
-					// returns null there.
-					if(reader.Name=="scheduler"){
+					// An end tag with this name is skipped, as it has no attributes.
+					if(reader.Name=="scheduler" && reader.NodeType==XmlNodeType.Element){
 						id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						day=System.Convert.ToInt32(reader.GetAttribute("day"));
 						hour=System.Convert.ToInt32(reader.GetAttribute("hour"));

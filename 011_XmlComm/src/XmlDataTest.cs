@@ -35,9 +35,8 @@ namespace XmlComm {
 				reader=new XmlTextReader( stringReader );
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					// An end tag with this name yields GetAttribute nulls and so an extra record
-					// with default values.
-					if(reader.Name=="test"){
+					// An end tag with this name is skipped, as it has no attributes.
+					if(reader.Name=="test" && reader.NodeType==XmlNodeType.Element){
 						XmlDataTestStruct xml=new XmlDataTestStruct();
 						xml.id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						xml.name=reader.GetAttribute("name");
@@ -70,7 +69,7 @@ namespace XmlComm {
 				reader=new XmlTextReader( stringReader );
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					if(reader.Name=="test"){
+					if(reader.Name=="test" && reader.NodeType==XmlNodeType.Element){
 						id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						name=reader.GetAttribute("name");
 						// Parsing uses the current culture. A date written on a machine with a

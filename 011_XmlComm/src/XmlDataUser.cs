@@ -27,8 +27,8 @@ namespace XmlComm {
 				reader=new XmlTextReader( stringReader );
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					// An end tag with this name would add a record with all fields 0.
-					if(reader.Name=="user"){
+					// An end tag with this name is skipped, as it has no attributes.
+					if(reader.Name=="user" && reader.NodeType==XmlNodeType.Element){
 						XmlDataUserStruct xml=new XmlDataUserStruct();
 						xml.id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						xml.vuid=System.Convert.ToInt32(reader.GetAttribute("vuid"));
@@ -59,7 +59,7 @@ namespace XmlComm {
 				reader=new XmlTextReader( stringReader );
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					if(reader.Name=="user"){
+					if(reader.Name=="user" && reader.NodeType==XmlNodeType.Element){
 						id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						vuid=System.Convert.ToInt32(reader.GetAttribute("vuid"));
 						injectorId=System.Convert.ToInt32(reader.GetAttribute("injectorid"));

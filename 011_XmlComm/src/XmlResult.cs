@@ -55,7 +55,9 @@ namespace XmlComm
 
 				while(textReader.Read())
 				{
-					// Element names are case-sensitive and compared without checking node type.
+					// Element names are case-sensitive. End tags carry no attributes and are skipped.
+					if (textReader.NodeType != XmlNodeType.Element)
+						continue;
 					if (textReader.Name == "Error")
 						if(m_sendErrorResult != null)
 							m_sendErrorResult(textReader.GetAttribute("Name"), Convert.ToInt32(textReader.GetAttribute("Number")), Convert.ToInt32(textReader.GetAttribute("User")), Convert.ToDateTime(textReader.GetAttribute("Time")), Convert.ToInt32(textReader.GetAttribute("Id")));

@@ -60,7 +60,7 @@ namespace XmlComm
 
 				while(textReader.Read())
 				{
-					if(textReader.Name == "synchro")
+					if(textReader.Name == "synchro" && textReader.NodeType == XmlNodeType.Element)
 						if(m_sendSynchro != null)
 							m_sendSynchro(Convert.ToInt32(textReader.GetAttribute("type")), Convert.ToInt32(textReader.GetAttribute("port")), textReader.GetAttribute("host"));
 				}

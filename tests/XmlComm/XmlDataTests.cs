@@ -3,6 +3,7 @@ using System.Collections;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using XmlComm;
 using Xunit;
 
@@ -37,6 +38,9 @@ namespace Tests.XmlComm
             return data;
         }
 
+        // The same XML with each self-closing element written with an end tag.
+        public static string Closed(string xml) { return Regex.Replace(xml, "<(\\w+)([^>]*)/>", "<$1$2></$1>"); }
+
         [Theory]
         [InlineData(typeof(XmlDataFileStruct), typeof(XmlDataFile), "m_setFile", "m_modifyFile")]
         [InlineData(typeof(XmlDataInjectorStruct), typeof(XmlDataInjector), "m_setInjector", "m_modifyInjector")]
@@ -53,12 +57,16 @@ namespace Tests.XmlComm
             object back = Activator.CreateInstance(type);
             type.GetMethod("FromXml").Invoke(back, new object[] { xml });
             Assert.Equal(one, back);
+            // Elements written with an end tag read the same as self-closing ones.
+            type.GetMethod("FromXml").Invoke(back = Activator.CreateInstance(type), new object[] { Closed(xml) });
+            Assert.Equal(one, back);
 
             Array array = Array.CreateInstance(type, 2);
             array.SetValue(one, 0);
             array.SetValue(two, 1);
             string list = (string)type.GetMethod("ToArrayXml").Invoke(null, new object[] { array });
             Assert.Equal(new[] { one, two }, ((Array)type.GetMethod("FromArrayXml").Invoke(null, new object[] { list })).Cast<object>());
+            Assert.Equal(new[] { one, two }, ((Array)type.GetMethod("FromArrayXml").Invoke(null, new object[] { Closed(list) })).Cast<object>());
 
             EventInfo set = handlers.GetEvent(setEvent), modify = handlers.GetEvent(modifyEvent);
             Delegate onSet = Handler(set.EventHandlerType, "set"), onModify = Handler(modify.EventHandlerType, "modify");

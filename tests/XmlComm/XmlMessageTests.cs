@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using XmlComm;
 using Xunit;
 
@@ -33,7 +34,7 @@ namespace Tests.XmlComm
                 Assert.Equal(0, XmlInit.FromXml(XmlInit.ToXml(new XmlInitStruct { id = 3, ctrlhost = "c", ctrlport = 5, collhost = "k", collport = 6 })));
                 Assert.Equal(0, XmlTest.FromXml(XmlTest.ToXml(new XmlTestStruct { name = "n", test = "main()", language = "VB",
                     script = new[] { "a < b", "c" }, filename = new[] { "f1", "f2" }, launch = true })));
-                Assert.Equal(0, XmlSynchro.FromXml(XmlSynchro.ToXml(new XmlSynchroStruct { type = 2, host = "h", port = 9 })));
+                Assert.Equal(0, XmlSynchro.FromXml(XmlDataTests.Closed(XmlSynchro.ToXml(new XmlSynchroStruct { type = 2, host = "h", port = 9 }))));
                 Assert.Equal(0, XmlEnd.FromXml(XmlEnd.ToXml(new XmlEndStruct { id = 7 })));
                 Assert.Equal(0, XmlExit.FromXml(XmlExit.ToXml(new XmlExitStruct { id = 8 })));
                 Assert.Equal(0, XmlTime.FromXml(""));
@@ -67,23 +68,26 @@ namespace Tests.XmlComm
             XmlResult.m_sendErrorResult += error; XmlResult.m_sendNewUserResult += newUser; XmlResult.m_sendDeleteUserResult += deleteUser;
             XmlResult.m_sendTimerResult += timer; XmlResult.m_sendPerfResult += perf; XmlResult.m_sendAlarmResult += alarm;
             const string t9 = "Time=\"2024-01-02T03:04:09\"";
-            try
-            {
-                Assert.Equal(0, XmlResult.FromXml("<result>"
+            string message = "<result>"
                     + "<Error Name=\"e\" Number=\"1\" User=\"2\" " + t9 + " Id=\"3\"/>"
                     + "<NewUser User=\"4\" " + t9 + " Status=\"5\" Id=\"6\"/>"
                     + "<DeleteUser User=\"7\" " + t9 + " Status=\"8\" Id=\"9\"/>"
                     + "<Timer Name=\"t\" Delay=\"00:00:02\" User=\"1\" " + t9 + " Id=\"2\"/>"
                     + "<Perf Name=\"p\" MinRef=\"1\" MoyRef=\"2\" MaxRef=\"3\" MinRoll=\"4\" MoyRoll=\"5\" MaxRoll=\"6\" Current=\"7\" " + t9 + " Id=\"8\"/>"
                     + "<Alarm Name=\"a\" id=\"1\" Type=\"2\" Op=\"3\" Threshold=\"4\" Val=\"5\" " + t9 + " Id=\"6\"/>"
-                    + "</result>"));
+                    + "</result>";
+            try
+            {
+                Assert.Equal(0, XmlResult.FromXml(message));
+                Assert.Equal(0, XmlResult.FromXml(XmlDataTests.Closed(message)));
             }
             finally
             {
                 XmlResult.m_sendErrorResult -= error; XmlResult.m_sendNewUserResult -= newUser; XmlResult.m_sendDeleteUserResult -= deleteUser;
                 XmlResult.m_sendTimerResult -= timer; XmlResult.m_sendPerfResult -= perf; XmlResult.m_sendAlarmResult -= alarm;
             }
-            Assert.Equal(new object[] { "error e1293", "new 4956", "delete 7989", "timer t2192", "perf p123456798", "alarm a1234596" }, seen.ToArray());
+            object[] each = { "error e1293", "new 4956", "delete 7989", "timer t2192", "perf p123456798", "alarm a1234596" };
+            Assert.Equal(each.Concat(each), seen.ToArray());
         }
     }
 }
