@@ -144,7 +144,7 @@ public struct XmlDataFileStruct
 			writer.WriteAttributeString("id", file[i].id.ToString());
 			writer.WriteAttributeString("name", file[i].name);
 			writer.WriteAttributeString("version", file[i].version.ToString());
-			writer.WriteAttributeString("script", file[i].script.ToString());
+			writer.WriteAttributeString("script", file[i].script);
 			writer.WriteAttributeString("type", file[i].type.ToString());
 			writer.WriteAttributeString("testid", file[i].testId.ToString());
 			writer.WriteEndElement();
@@ -166,7 +166,7 @@ public struct XmlDataFileStruct
 		writer.WriteAttributeString("id", this.id.ToString());
 		writer.WriteAttributeString("name", this.name);
 		writer.WriteAttributeString("version", this.version.ToString());
-		writer.WriteAttributeString("script", this.script.ToString());
+		writer.WriteAttributeString("script", this.script);
 		writer.WriteAttributeString("type", this.type.ToString());
 		writer.WriteAttributeString("testid", this.testId.ToString());
 		writer.WriteEndElement();

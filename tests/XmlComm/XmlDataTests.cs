@@ -91,5 +91,12 @@ namespace Tests.XmlComm
                 Assert.Equal(f.GetValue(two), ((object[])calls[3])[i]);
             }
         }
+
+        [Fact]
+        public void FileWithoutScriptIsWritten()
+        {
+            Assert.Contains("script=\"\"", new XmlDataFileStruct().ToXml());
+            Assert.Contains("script=\"\"", XmlDataFileStruct.ToArrayXml(new XmlDataFileStruct[1]));
+        }
     }
 }
