@@ -97,8 +97,8 @@ public struct XmlDataFileStruct
 	public void FromXml(string text)
 	{
 		XmlTextReader reader = null;
-		// The -1 marks "no element found". The other fields keep their earlier values in that
-		// case, and also after a parse error.
+		// The -1 marks "no element found" or, set again by the catch below, a parse error. The
+		// other fields keep their earlier values, or the values read before the error.
 		this.id = -1;
 		try
 		{
@@ -109,8 +109,7 @@ public struct XmlDataFileStruct
 				if(reader.Name == "file" && reader.NodeType == XmlNodeType.Element)
 				{
 					// Convert.ToInt32 turns a missing attribute (null) into 0. A non-numeric value
-					// throws, which is caught below and logged, leaving the fields read so far in
-					// place.
+					// throws, which is caught below and logged, and id is set back to -1.
 					this.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					this.name = reader.GetAttribute("name");
 					this.version = System.Convert.ToInt32(reader.GetAttribute("version"));
@@ -123,6 +122,7 @@ public struct XmlDataFileStruct
 		catch (Exception exception)
 		{
 			Console.WriteLine(exception.Message);
+			this.id = -1;
 		}
 		finally
 		{
@@ -258,9 +258,11 @@ public sealed class XmlDataFile
 		XmlDataFileStruct file;
 		file = new XmlDataFileStruct();
 		file.FromXml(text);
-		// FromXml leaves id at -1 when no "file" element is found, so an empty or unreadable
-		// message is treated as a new record and goes to the add handler. Any id of 1 or more goes
-		// to the change handler.
+		// FromXml leaves id at -1 when no "file" element is found or the message does not parse:
+		// no handler is called and the caller gets the -1 back. Another id below 1 is a new record
+		// for the add handler. Any id of 1 or more goes to the change handler.
+		if(file.id == -1)
+			return file;
 		if(file.id < 1)
 		{
 			if(m_setFile != null)
@@ -401,6 +403,7 @@ public struct XmlDataInjectorStruct
 		catch (Exception exception)
 		{
 			Console.WriteLine(exception.Message);
+			this.id = -1;
 		}
 		finally
 		{
@@ -531,9 +534,11 @@ public sealed class XmlDataInjector
 		XmlDataInjectorStruct injector;
 		injector = new XmlDataInjectorStruct();
 		injector.FromXml(text);
-		// FromXml leaves id at -1 when no "injector" element is found, so an empty or unreadable
-		// message is treated as a new injector and goes to the add handler. Any id of 1 or more
-		// goes to the change handler.
+		// FromXml leaves id at -1 when no "injector" element is found or the message does not
+		// parse: no handler is called and the caller gets the -1 back. Another id below 1 is a new
+		// injector for the add handler. Any id of 1 or more goes to the change handler.
+		if(injector.id == -1)
+			return injector;
 		if(injector.id < 1)
 		{
 			if(m_setInjector != null)
@@ -665,6 +670,7 @@ public struct XmlDataPerfAlarmStruct
 		catch (Exception exception)
 		{
 			Console.WriteLine(exception.Message);
+			this.id = -1;
 		}
 		finally
 		{

@@ -157,8 +157,11 @@ namespace XmlComm {
 		{
 			XmlDataPerfAlarmStruct s = new XmlDataPerfAlarmStruct();
 			s.FromXml(text);
-			// An id below 1 (including the -1 left by a failed parse) is treated as a new record
-			// for the set handler; any positive id goes to the modify handler.
+			// The -1 left by a failed parse (or no perfalarm element) calls no handler and goes back
+			// as it is. Another id below 1 is treated as a new record for the set handler; any
+			// positive id goes to the modify handler.
+			if( s.id == -1)
+				return s;
 			if( s.id < 1)
 			{				
 				if(setFileHandler != null)

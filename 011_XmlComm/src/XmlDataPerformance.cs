@@ -111,6 +111,7 @@ namespace XmlComm {
 			catch(Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				this.id = -1;
 			}
 			finally
 			{
@@ -298,8 +299,10 @@ namespace XmlComm {
 		{
 			XmlDataPerformanceStruct s = new XmlDataPerformanceStruct();
 			s.FromXml(text);
-			// Ids below 1, including -1 from a failed parse, create a record; positive ids modify
-			// an existing one.
+			// -1 from a failed parse (or no performance element) calls no handler and goes back as
+			// it is. Other ids below 1 create a record; positive ids modify an existing one.
+			if( s.id == -1)
+				return s;
 			if( s.id < 1)
 			{				
 				if(setFileHandler != null)

@@ -82,7 +82,8 @@ namespace XmlComm {
 		public void FromXml(string text) 
 		{
 			XmlTextReader reader = null;
-			// -1 marks that no run element was read, which sends SetXml down the create path.
+			// -1 marks that no run element was read, or that it did not parse; SetXml then calls no
+			// handler.
 			this.id = -1;
 			try
 			{
@@ -109,6 +110,7 @@ namespace XmlComm {
 			catch(Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				this.id = -1;
 			}
 			finally
 			{
@@ -305,6 +307,9 @@ namespace XmlComm {
 		{
 			XmlDataRunStruct s = new XmlDataRunStruct();
 			s.FromXml(text);
+			// -1: no run element, or it did not parse. No handler is called, and -1 goes back.
+			if( s.id == -1)
+				return s;
 			// A new run is any id below 1; the set handler can write the assigned id back through
 			// the ref argument.
 			if( s.id < 1)

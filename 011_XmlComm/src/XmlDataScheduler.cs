@@ -66,8 +66,9 @@ namespace XmlComm {
 			return array;
 		}
 		/// <summary>
-		/// Sets id to -1 first, so input with no "scheduler" element leaves id below 1, and SetXml
-		/// treats that as a create. If several elements are present, the last one read wins.
+		/// Sets id to -1 first, and again on a parse error, so for input with no "scheduler" element
+		/// or that did not parse SetXml calls no handler. If several elements are present, the last
+		/// one read wins.
 		/// </summary>
 		public void FromXml( string text ) {
 			XmlTextReader reader = null;
@@ -90,6 +91,7 @@ namespace XmlComm {
 				}
 			}catch(Exception e){
 				Console.WriteLine( e.Message );
+				id=-1;
 			}finally{
 				if(reader!=null) reader.Close();
 			}
@@ -228,9 +230,10 @@ namespace XmlComm {
 		static public XmlDataSchedulerStruct SetXml( string text ) {
 			XmlDataSchedulerStruct d=new XmlDataSchedulerStruct();
 			d.FromXml(text);
-			// An id below 1, including the -1 that FromXml sets when nothing parsed, goes to the
-			// create handler, which can write the new id back through ref. Any id of 1 or more
-			// goes to the modify handler.
+			// The -1 that FromXml sets when nothing parsed goes back with no handler called. Another
+			// id below 1 goes to the create handler, which can write the new id back through ref.
+			// Any id of 1 or more goes to the modify handler.
+			if(d.id==-1) return d;
 			if(d.id<1){
 				if(setFileHandler!=null) setFileHandler(ref d.id,ref d.day,ref d.hour,ref d.min,ref d.sec,ref d.ms,ref d.performanceId);
 			}else{

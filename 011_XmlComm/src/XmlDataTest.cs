@@ -58,8 +58,8 @@ namespace XmlComm {
 			return array;
 		}
 		/// <summary>
-		/// id starts at -1, so SetXml takes input that did not parse as a create. When several
-		/// "test" elements are present, the last one wins.
+		/// id starts at -1, and is set to it again on a parse error, so SetXml calls no handler for
+		/// input that did not parse. When several "test" elements are present, the last one wins.
 		/// </summary>
 		public void FromXml( string text ) {
 			XmlTextReader reader = null;
@@ -82,6 +82,7 @@ namespace XmlComm {
 				}
 			}catch(Exception e){
 				Console.WriteLine( e.Message );
+				id=-1;
 			}finally{
 				if(reader!=null) reader.Close();
 			}
@@ -197,6 +198,8 @@ namespace XmlComm {
 		static public XmlDataTestStruct SetXml( string text ) {
 			XmlDataTestStruct d=new XmlDataTestStruct();
 			d.FromXml(text);
+			// Input that did not parse (id -1) reaches no handler.
+			if(d.id==-1) return d;
 			// An id below 1 means create, and the handler may assign the id through ref. Otherwise
 			// the record is modified.
 			if(d.id<1){

@@ -48,8 +48,8 @@ namespace XmlComm {
 			return array;
 		}
 		/// <summary>
-		/// Starts with id -1, so input that did not parse reaches SetXml as a create. If there are
-		/// several "user" elements, the last one wins.
+		/// Starts with id -1, and is set to it again on a parse error, so SetXml calls no handler for
+		/// input that did not parse. If there are several "user" elements, the last one wins.
 		/// </summary>
 		public void FromXml( string text ) {
 			XmlTextReader reader = null;
@@ -67,6 +67,7 @@ namespace XmlComm {
 				}
 			}catch(Exception e){
 				Console.WriteLine( e.Message );
+				id=-1;
 			}finally{
 				if(reader!=null) reader.Close();
 			}
@@ -184,6 +185,8 @@ namespace XmlComm {
 		static public XmlDataUserStruct SetXml( string text ) {
 			XmlDataUserStruct d=new XmlDataUserStruct();
 			d.FromXml(text);
+			// Input that did not parse (id -1) reaches no handler.
+			if(d.id==-1) return d;
 			// An id below 1 goes to the create handler, which may set the id. Any other id goes to
 			// the modify handler.
 			if(d.id<1){

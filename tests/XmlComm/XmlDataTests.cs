@@ -78,6 +78,8 @@ namespace Tests.XmlComm
                 MethodInfo setXml = handlers.GetMethod("SetXml");
                 Assert.Equal(one, setXml.Invoke(null, new object[] { xml }));
                 Assert.Equal(two, setXml.Invoke(null, new object[] { type.GetMethod("ToXml").Invoke(two, null) }));
+                // A number that does not parse reaches no handler, and the answer's id is -1.
+                Assert.Equal(-1, type.GetField("id").GetValue(setXml.Invoke(null, new object[] { Regex.Replace(xml, "=\"\\d\\d+\"", "=\"x\"") })));
             }
             finally { set.RemoveEventHandler(null, onSet); modify.RemoveEventHandler(null, onModify); }
             Assert.Equal(4, calls.Count);
