@@ -1,5 +1,6 @@
 using System;
 
+using System.Globalization;
 using System.IO;
 using System.Xml;
 namespace XmlComm
@@ -626,7 +627,7 @@ public struct XmlDataPerfAlarmStruct
 					drow.name = reader.GetAttribute("name");
 					drow.valtype = System.Convert.ToInt32(reader.GetAttribute("valtype"));
 					drow.optype = System.Convert.ToInt32(reader.GetAttribute("optype"));
-					drow.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"));
+					drow.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"), CultureInfo.InvariantCulture);
 					drow.performanceId = System.Convert.ToInt32(reader.GetAttribute("performanceid"));
 					vector.Add(drow);
 				}
@@ -662,7 +663,7 @@ public struct XmlDataPerfAlarmStruct
 					this.name = reader.GetAttribute("name");
 					this.valtype = System.Convert.ToInt32(reader.GetAttribute("valtype"));
 					this.optype = System.Convert.ToInt32(reader.GetAttribute("optype"));
-					this.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"));
+					this.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"), CultureInfo.InvariantCulture);
 					this.performanceId = System.Convert.ToInt32(reader.GetAttribute("performanceid"));
 				}
 			}
@@ -691,9 +692,8 @@ public struct XmlDataPerfAlarmStruct
 			writer.WriteAttributeString("name", cols[i].name);
 			writer.WriteAttributeString("valtype", cols[i].valtype.ToString());
 			writer.WriteAttributeString("optype", cols[i].optype.ToString());
-			// This is formatted in the current culture, for example "1,5" under a comma-decimal
-			// culture.
-			writer.WriteAttributeString("threshold", cols[i].threshold.ToString());
+			// This is formatted in the invariant culture, for example "1.5", as FromXml reads it.
+			writer.WriteAttributeString("threshold", cols[i].threshold.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("performanceid", cols[i].performanceId.ToString());
 			writer.WriteEndElement();
 		}
@@ -713,7 +713,7 @@ public struct XmlDataPerfAlarmStruct
 		writer.WriteAttributeString("name", this.name);
 		writer.WriteAttributeString("valtype", this.valtype.ToString());
 		writer.WriteAttributeString("optype", this.optype.ToString());
-		writer.WriteAttributeString("threshold", this.threshold.ToString());
+		writer.WriteAttributeString("threshold", this.threshold.ToString(CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("performanceid", this.performanceId.ToString());
 		writer.WriteEndElement();
 		writer.WriteEndDocument();

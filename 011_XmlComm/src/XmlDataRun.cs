@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using System.IO;
@@ -51,9 +52,9 @@ namespace XmlComm {
 						s.id = Convert.ToInt32(reader.GetAttribute("id"));
 						s.testId = Convert.ToInt32(reader.GetAttribute("testid"));
 						// A missing date attribute gives DateTime.MinValue, because
-						// Convert.ToDateTime maps null to it; the date is parsed with the current
+						// Convert.ToDateTime maps null to it; the date is parsed with the invariant
 						// culture.
-						s.date = Convert.ToDateTime(reader.GetAttribute("date"));
+						s.date = Convert.ToDateTime(reader.GetAttribute("date"), CultureInfo.InvariantCulture);
 						s.controllerUrl = reader.GetAttribute("controllerurl");
 						// Missing port attributes become 0 rather than raising an error.
 						s.controllerPort = Convert.ToInt32(reader.GetAttribute("controllerport"));
@@ -97,9 +98,9 @@ namespace XmlComm {
 					{
 						this.id = Convert.ToInt32(reader.GetAttribute("id"));
 						this.testId = Convert.ToInt32(reader.GetAttribute("testid"));
-						// Culture-dependent parsing must match the culture that ToXml used to
-						// write the date, or the round trip throws and the run is lost.
-						this.date = Convert.ToDateTime(reader.GetAttribute("date"));
+						// The invariant culture reads the date ToXml writes, whatever the local
+						// settings.
+						this.date = Convert.ToDateTime(reader.GetAttribute("date"), CultureInfo.InvariantCulture);
 						this.controllerUrl = reader.GetAttribute("controllerurl");
 						this.controllerPort = Convert.ToInt32(reader.GetAttribute("controllerport"));
 						this.collectorUrl = reader.GetAttribute("collectorurl");
@@ -130,9 +131,9 @@ namespace XmlComm {
 				writer.WriteStartElement("run", "");
 				writer.WriteAttributeString("id", data[i].id.ToString());
 				writer.WriteAttributeString("testid", data[i].testId.ToString());
-				// DateTime.ToString() uses the current culture and drops milliseconds, so a reader
-				// on a machine with other settings may fail to parse it or get a different date.
-				writer.WriteAttributeString("date", data[i].date.ToString());
+				// The date is written as ISO 8601 with the fraction of a second, the same under any
+				// culture, so a reader with other settings gets the same date.
+				writer.WriteAttributeString("date", data[i].date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture));
 				writer.WriteAttributeString("controllerurl", data[i].controllerUrl);
 				writer.WriteAttributeString("controllerport", data[i].controllerPort.ToString());
 				writer.WriteAttributeString("collectorurl", data[i].collectorUrl);
@@ -153,9 +154,8 @@ namespace XmlComm {
 			writer.WriteStartElement("run", "");
 			writer.WriteAttributeString("id", this.id.ToString());
 			writer.WriteAttributeString("testid", this.testId.ToString());
-			// Same culture-bound date format as the array writer; a round trip keeps only whole
-			// seconds.
-			writer.WriteAttributeString("date", this.date.ToString());
+			// Same date format as the array writer; a round trip keeps the fraction of a second.
+			writer.WriteAttributeString("date", this.date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("controllerurl", this.controllerUrl);
 			writer.WriteAttributeString("controllerport", this.controllerPort.ToString());
 			writer.WriteAttributeString("collectorurl", this.collectorUrl);

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Runtime.InteropServices;
@@ -40,7 +41,7 @@ namespace XmlComm {
 						XmlDataTestStruct xml=new XmlDataTestStruct();
 						xml.id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						xml.name=reader.GetAttribute("name");
-						xml.date=System.Convert.ToDateTime(reader.GetAttribute("date"));
+						xml.date=System.Convert.ToDateTime(reader.GetAttribute("date"),CultureInfo.InvariantCulture);
 						xml.version=System.Convert.ToInt32(reader.GetAttribute("version"));
 						xml.language=reader.GetAttribute("language");
 						list.Add(xml);
@@ -72,10 +73,9 @@ namespace XmlComm {
 					if(reader.Name=="test" && reader.NodeType==XmlNodeType.Element){
 						id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						name=reader.GetAttribute("name");
-						// Parsing uses the current culture. A date written on a machine with a
-						// different culture setting may fail or be read with day and month
-						// swapped.
-						date=System.Convert.ToDateTime(reader.GetAttribute("date"));
+						// Parsing uses the invariant culture, as ToXml writes the date, so the
+						// culture settings of either machine do not matter.
+						date=System.Convert.ToDateTime(reader.GetAttribute("date"),CultureInfo.InvariantCulture);
 						version=System.Convert.ToInt32(reader.GetAttribute("version"));
 						language=reader.GetAttribute("language");
 					}
@@ -96,9 +96,9 @@ namespace XmlComm {
 				writer.WriteStartElement("test","");
 				writer.WriteAttributeString("id",xmldatas[i].id.ToString());
 				writer.WriteAttributeString("name",xmldatas[i].name);
-				// DateTime.ToString uses the current culture's format, which FromXml must be able
-				// to parse back, and it drops milliseconds.
-				writer.WriteAttributeString("date",xmldatas[i].date.ToString());
+				// ISO 8601 with the fraction of a second, the same under any culture, which FromXml
+				// parses back.
+				writer.WriteAttributeString("date",xmldatas[i].date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF",CultureInfo.InvariantCulture));
 				writer.WriteAttributeString("version",xmldatas[i].version.ToString());
 				writer.WriteAttributeString("language",xmldatas[i].language);
 				writer.WriteEndElement();
@@ -116,7 +116,7 @@ namespace XmlComm {
 			writer.WriteAttributeString("id",id.ToString());
 			// A null name or language omits the attribute, and FromXml then reads null back.
 			writer.WriteAttributeString("name",name);
-			writer.WriteAttributeString("date",date.ToString());
+			writer.WriteAttributeString("date",date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF",CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("version",version.ToString());
 			writer.WriteAttributeString("language",language);
 			writer.WriteEndElement();

@@ -1,9 +1,11 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using System.Text.RegularExpressions;
+using System.Threading;
 using XmlComm;
 using Xunit;
 
@@ -32,7 +34,7 @@ namespace Tests.XmlComm
             {
                 n++;
                 object v = f.FieldType == typeof(int) ? (object)(n * 11) : f.FieldType == typeof(float) ? (object)(n + 0.5f)
-                    : f.FieldType == typeof(DateTime) ? (object)new DateTime(2024, 1, 2, 3, 4, n) : (object)("v" + n + " <&\"'>");
+                    : f.FieldType == typeof(DateTime) ? (object)new DateTime(2024, 1, 2, 3, 4, n, 678) : (object)("v" + n + " <&\"'>");
                 f.SetValue(data, f.Name == "id" ? id : v);
             }
             return data;
@@ -53,7 +55,12 @@ namespace Tests.XmlComm
         public void StructRoundTripsAndSetXmlRoutesByIdToSetOrModify(Type type, Type handlers, string setEvent, string modifyEvent)
         {
             object one = Filled(type, 5), two = Filled(type, 0);
-            string xml = (string)type.GetMethod("ToXml").Invoke(one, null);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // Written under a culture with other date and decimal formats, read under the test's own.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string xml;
+            try { xml = (string)type.GetMethod("ToXml").Invoke(one, null); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
             object back = Activator.CreateInstance(type);
             type.GetMethod("FromXml").Invoke(back, new object[] { xml });
             Assert.Equal(one, back);
