@@ -1,5 +1,6 @@
 using System;
 
+using System.Globalization;
 using System.IO;
 using System.Xml;
 namespace XmlComm
@@ -60,11 +61,11 @@ public struct XmlDataFileStruct
 		{
 			StringReader stringReader = new StringReader(text);
 			reader = new XmlTextReader(stringReader);
-			// Every node named "file" adds one record. Records parsed before a parse error are
+			// Every "file" start tag adds one record. Records parsed before a parse error are
 			// kept and returned; the error is only written to the console.
 			while (reader.Read())
 			{
-				if(reader.Name == "file")
+				if(reader.Name == "file" && reader.NodeType == XmlNodeType.Element)
 				{
 					XmlDataFileStruct drow;
 					drow = new XmlDataFileStruct();
@@ -97,8 +98,8 @@ public struct XmlDataFileStruct
 	public void FromXml(string text)
 	{
 		XmlTextReader reader = null;
-		// The -1 marks "no element found". The other fields keep their earlier values in that
-		// case, and also after a parse error.
+		// The -1 marks "no element found" or, set again by the catch below, a parse error. The
+		// other fields keep their earlier values, or the values read before the error.
 		this.id = -1;
 		try
 		{
@@ -106,11 +107,10 @@ public struct XmlDataFileStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "file")
+				if(reader.Name == "file" && reader.NodeType == XmlNodeType.Element)
 				{
 					// Convert.ToInt32 turns a missing attribute (null) into 0. A non-numeric value
-					// throws, which is caught below and logged, leaving the fields read so far in
-					// place.
+					// throws, which is caught below and logged, and id is set back to -1.
 					this.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					this.name = reader.GetAttribute("name");
 					this.version = System.Convert.ToInt32(reader.GetAttribute("version"));
@@ -123,6 +123,7 @@ public struct XmlDataFileStruct
 		catch (Exception exception)
 		{
 			Console.WriteLine(exception.Message);
+			this.id = -1;
 		}
 		finally
 		{
@@ -144,7 +145,7 @@ public struct XmlDataFileStruct
 			writer.WriteAttributeString("id", file[i].id.ToString());
 			writer.WriteAttributeString("name", file[i].name);
 			writer.WriteAttributeString("version", file[i].version.ToString());
-			writer.WriteAttributeString("script", file[i].script.ToString());
+			writer.WriteAttributeString("script", file[i].script);
 			writer.WriteAttributeString("type", file[i].type.ToString());
 			writer.WriteAttributeString("testid", file[i].testId.ToString());
 			writer.WriteEndElement();
@@ -166,7 +167,7 @@ public struct XmlDataFileStruct
 		writer.WriteAttributeString("id", this.id.ToString());
 		writer.WriteAttributeString("name", this.name);
 		writer.WriteAttributeString("version", this.version.ToString());
-		writer.WriteAttributeString("script", this.script.ToString());
+		writer.WriteAttributeString("script", this.script);
 		writer.WriteAttributeString("type", this.type.ToString());
 		writer.WriteAttributeString("testid", this.testId.ToString());
 		writer.WriteEndElement();
@@ -258,9 +259,11 @@ public sealed class XmlDataFile
 		XmlDataFileStruct file;
 		file = new XmlDataFileStruct();
 		file.FromXml(text);
-		// FromXml leaves id at -1 when no "file" element is found, so an empty or unreadable
-		// message is treated as a new record and goes to the add handler. Any id of 1 or more goes
-		// to the change handler.
+		// FromXml leaves id at -1 when no "file" element is found or the message does not parse:
+		// no handler is called and the caller gets the -1 back. Another id below 1 is a new record
+		// for the add handler. Any id of 1 or more goes to the change handler.
+		if(file.id == -1)
+			return file;
 		if(file.id < 1)
 		{
 			if(m_setFile != null)
@@ -346,7 +349,7 @@ public struct XmlDataInjectorStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "injector")
+				if(reader.Name == "injector" && reader.NodeType == XmlNodeType.Element)
 				{
 					// Every field is assigned before the Add, which C# requires for a struct
 					// declared without new.
@@ -386,7 +389,7 @@ public struct XmlDataInjectorStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "injector")
+				if(reader.Name == "injector" && reader.NodeType == XmlNodeType.Element)
 				{
 					this.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					this.url = reader.GetAttribute("url");
@@ -401,6 +404,7 @@ public struct XmlDataInjectorStruct
 		catch (Exception exception)
 		{
 			Console.WriteLine(exception.Message);
+			this.id = -1;
 		}
 		finally
 		{
@@ -531,9 +535,11 @@ public sealed class XmlDataInjector
 		XmlDataInjectorStruct injector;
 		injector = new XmlDataInjectorStruct();
 		injector.FromXml(text);
-		// FromXml leaves id at -1 when no "injector" element is found, so an empty or unreadable
-		// message is treated as a new injector and goes to the add handler. Any id of 1 or more
-		// goes to the change handler.
+		// FromXml leaves id at -1 when no "injector" element is found or the message does not
+		// parse: no handler is called and the caller gets the -1 back. Another id below 1 is a new
+		// injector for the add handler. Any id of 1 or more goes to the change handler.
+		if(injector.id == -1)
+			return injector;
 		if(injector.id < 1)
 		{
 			if(m_setInjector != null)
@@ -614,14 +620,14 @@ public struct XmlDataPerfAlarmStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "perfalarm")
+				if(reader.Name == "perfalarm" && reader.NodeType == XmlNodeType.Element)
 				{
 					XmlDataPerfAlarmStruct drow;
 					drow.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					drow.name = reader.GetAttribute("name");
 					drow.valtype = System.Convert.ToInt32(reader.GetAttribute("valtype"));
 					drow.optype = System.Convert.ToInt32(reader.GetAttribute("optype"));
-					drow.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"));
+					drow.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"), CultureInfo.InvariantCulture);
 					drow.performanceId = System.Convert.ToInt32(reader.GetAttribute("performanceid"));
 					vector.Add(drow);
 				}
@@ -651,13 +657,13 @@ public struct XmlDataPerfAlarmStruct
 			reader = new XmlTextReader(stringReader);
 			while (reader.Read())
 			{
-				if(reader.Name == "perfalarm")
+				if(reader.Name == "perfalarm" && reader.NodeType == XmlNodeType.Element)
 				{
 					this.id = System.Convert.ToInt32(reader.GetAttribute("id"));
 					this.name = reader.GetAttribute("name");
 					this.valtype = System.Convert.ToInt32(reader.GetAttribute("valtype"));
 					this.optype = System.Convert.ToInt32(reader.GetAttribute("optype"));
-					this.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"));
+					this.threshold = (float)System.Convert.ToDouble(reader.GetAttribute("threshold"), CultureInfo.InvariantCulture);
 					this.performanceId = System.Convert.ToInt32(reader.GetAttribute("performanceid"));
 				}
 			}
@@ -665,6 +671,7 @@ public struct XmlDataPerfAlarmStruct
 		catch (Exception exception)
 		{
 			Console.WriteLine(exception.Message);
+			this.id = -1;
 		}
 		finally
 		{
@@ -685,9 +692,8 @@ public struct XmlDataPerfAlarmStruct
 			writer.WriteAttributeString("name", cols[i].name);
 			writer.WriteAttributeString("valtype", cols[i].valtype.ToString());
 			writer.WriteAttributeString("optype", cols[i].optype.ToString());
-			// This is formatted in the current culture, for example "1,5" under a comma-decimal
-			// culture.
-			writer.WriteAttributeString("threshold", cols[i].threshold.ToString());
+			// This is formatted in the invariant culture, for example "1.5", as FromXml reads it.
+			writer.WriteAttributeString("threshold", cols[i].threshold.ToString(CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("performanceid", cols[i].performanceId.ToString());
 			writer.WriteEndElement();
 		}
@@ -707,7 +713,7 @@ public struct XmlDataPerfAlarmStruct
 		writer.WriteAttributeString("name", this.name);
 		writer.WriteAttributeString("valtype", this.valtype.ToString());
 		writer.WriteAttributeString("optype", this.optype.ToString());
-		writer.WriteAttributeString("threshold", this.threshold.ToString());
+		writer.WriteAttributeString("threshold", this.threshold.ToString(CultureInfo.InvariantCulture));
 		writer.WriteAttributeString("performanceid", this.performanceId.ToString());
 		writer.WriteEndElement();
 		writer.WriteEndDocument();

@@ -49,9 +49,8 @@ namespace XmlComm {
 
 				while(reader.Read())
 				{
-					// Name also matches the end tag, but an end tag has no attributes, so a
-					// non-empty element would be added a second time with id 0 and null strings.
-					if(reader.Name == "performance")
+					// Only the start tag is read: an end tag has the same name but no attributes.
+					if(reader.Name == "performance" && reader.NodeType == XmlNodeType.Element)
 					{
 						XmlDataPerformanceStruct s = new XmlDataPerformanceStruct();
 						// A missing attribute converts to 0 here, because Convert.ToInt32 maps a
@@ -98,7 +97,7 @@ namespace XmlComm {
 				while(reader.Read())
 				{
 					// If several performance elements are present, the last one read wins.
-					if(reader.Name == "performance")
+					if(reader.Name == "performance" && reader.NodeType == XmlNodeType.Element)
 					{
 						this.id = Convert.ToInt32(reader.GetAttribute("id"));
 						this.name = reader.GetAttribute("name");
@@ -112,6 +111,7 @@ namespace XmlComm {
 			catch(Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				this.id = -1;
 			}
 			finally
 			{
@@ -299,8 +299,10 @@ namespace XmlComm {
 		{
 			XmlDataPerformanceStruct s = new XmlDataPerformanceStruct();
 			s.FromXml(text);
-			// Ids below 1, including -1 from a failed parse, create a record; positive ids modify
-			// an existing one.
+			// -1 from a failed parse (or no performance element) calls no handler and goes back as
+			// it is. Other ids below 1 create a record; positive ids modify an existing one.
+			if( s.id == -1)
+				return s;
 			if( s.id < 1)
 			{				
 				if(setFileHandler != null)

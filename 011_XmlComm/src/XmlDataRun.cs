@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Xml;
 using System.IO;
@@ -44,18 +45,16 @@ namespace XmlComm {
 
 				while(reader.Read())
 				{
-					// As with the other readers, an end tag also matches Name, so a non-empty run
-					// element is also read a second time from its end tag, with id 0 and null
-					// strings.
-					if(reader.Name == "run")
+					// Only the start tag is read: an end tag has the same name but no attributes.
+					if(reader.Name == "run" && reader.NodeType == XmlNodeType.Element)
 					{
 						XmlDataRunStruct s = new XmlDataRunStruct();
 						s.id = Convert.ToInt32(reader.GetAttribute("id"));
 						s.testId = Convert.ToInt32(reader.GetAttribute("testid"));
 						// A missing date attribute gives DateTime.MinValue, because
-						// Convert.ToDateTime maps null to it; the date is parsed with the current
+						// Convert.ToDateTime maps null to it; the date is parsed with the invariant
 						// culture.
-						s.date = Convert.ToDateTime(reader.GetAttribute("date"));
+						s.date = Convert.ToDateTime(reader.GetAttribute("date"), CultureInfo.InvariantCulture);
 						s.controllerUrl = reader.GetAttribute("controllerurl");
 						// Missing port attributes become 0 rather than raising an error.
 						s.controllerPort = Convert.ToInt32(reader.GetAttribute("controllerport"));
@@ -84,7 +83,8 @@ namespace XmlComm {
 		public void FromXml(string text) 
 		{
 			XmlTextReader reader = null;
-			// -1 marks that no run element was read, which sends SetXml down the create path.
+			// -1 marks that no run element was read, or that it did not parse; SetXml then calls no
+			// handler.
 			this.id = -1;
 			try
 			{
@@ -94,13 +94,13 @@ namespace XmlComm {
 
 				while(reader.Read())
 				{
-					if(reader.Name == "run")
+					if(reader.Name == "run" && reader.NodeType == XmlNodeType.Element)
 					{
 						this.id = Convert.ToInt32(reader.GetAttribute("id"));
 						this.testId = Convert.ToInt32(reader.GetAttribute("testid"));
-						// Culture-dependent parsing must match the culture that ToXml used to
-						// write the date, or the round trip throws and the run is lost.
-						this.date = Convert.ToDateTime(reader.GetAttribute("date"));
+						// The invariant culture reads the date ToXml writes, whatever the local
+						// settings.
+						this.date = Convert.ToDateTime(reader.GetAttribute("date"), CultureInfo.InvariantCulture);
 						this.controllerUrl = reader.GetAttribute("controllerurl");
 						this.controllerPort = Convert.ToInt32(reader.GetAttribute("controllerport"));
 						this.collectorUrl = reader.GetAttribute("collectorurl");
@@ -111,6 +111,7 @@ namespace XmlComm {
 			catch(Exception ex)
 			{
 				Console.WriteLine(ex.Message);
+				this.id = -1;
 			}
 			finally
 			{
@@ -130,9 +131,9 @@ namespace XmlComm {
 				writer.WriteStartElement("run", "");
 				writer.WriteAttributeString("id", data[i].id.ToString());
 				writer.WriteAttributeString("testid", data[i].testId.ToString());
-				// DateTime.ToString() uses the current culture and drops milliseconds, so a reader
-				// on a machine with other settings may fail to parse it or get a different date.
-				writer.WriteAttributeString("date", data[i].date.ToString());
+				// The date is written as ISO 8601 with the fraction of a second, the same under any
+				// culture, so a reader with other settings gets the same date.
+				writer.WriteAttributeString("date", data[i].date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture));
 				writer.WriteAttributeString("controllerurl", data[i].controllerUrl);
 				writer.WriteAttributeString("controllerport", data[i].controllerPort.ToString());
 				writer.WriteAttributeString("collectorurl", data[i].collectorUrl);
@@ -153,9 +154,8 @@ namespace XmlComm {
 			writer.WriteStartElement("run", "");
 			writer.WriteAttributeString("id", this.id.ToString());
 			writer.WriteAttributeString("testid", this.testId.ToString());
-			// Same culture-bound date format as the array writer; a round trip keeps only whole
-			// seconds.
-			writer.WriteAttributeString("date", this.date.ToString());
+			// Same date format as the array writer; a round trip keeps the fraction of a second.
+			writer.WriteAttributeString("date", this.date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF", CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("controllerurl", this.controllerUrl);
 			writer.WriteAttributeString("controllerport", this.controllerPort.ToString());
 			writer.WriteAttributeString("collectorurl", this.collectorUrl);
@@ -307,6 +307,9 @@ namespace XmlComm {
 		{
 			XmlDataRunStruct s = new XmlDataRunStruct();
 			s.FromXml(text);
+			// -1: no run element, or it did not parse. No handler is called, and -1 goes back.
+			if( s.id == -1)
+				return s;
 			// A new run is any id below 1; the set handler can write the assigned id back through
 			// the ref argument.
 			if( s.id < 1)

@@ -39,10 +39,8 @@ namespace XmlComm {
 				// named in the message.
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					// The reader also reports end tags under this name, but GetAttribute returns
-					// null on an end tag, so those nodes could add extra zero-filled records. Only
-					// self-closing elements, as written by ToArrayXml, avoid this.
-					if(reader.Name=="scheduler"){
+					// Only start tags are read: an end tag has the same name but no attributes.
+					if(reader.Name=="scheduler" && reader.NodeType==XmlNodeType.Element){
 						XmlDataSchedulerStruct xml=new XmlDataSchedulerStruct();
 						xml.id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						xml.day=System.Convert.ToInt32(reader.GetAttribute("day"));
@@ -68,8 +66,9 @@ namespace XmlComm {
 			return array;
 		}
 		/// <summary>
-		/// Sets id to -1 first, so input with no "scheduler" element leaves id below 1, and SetXml
-		/// treats that as a create. If several elements are present, the last one read wins.
+		/// Sets id to -1 first, and again on a parse error, so for input with no "scheduler" element
+		/// or that did not parse SetXml calls no handler. If several elements are present, the last
+		/// one read wins.
 		/// </summary>
 		public void FromXml( string text ) {
 			XmlTextReader reader = null;
@@ -79,9 +78,8 @@ namespace XmlComm {
 				reader=new XmlTextReader( stringReader );
 				reader.XmlResolver=null;
 				while(reader.Read()){
-					// An end tag with this name would reset every field to 0, because GetAttribute
-					// returns null there.
-					if(reader.Name=="scheduler"){
+					// An end tag with this name is skipped, as it has no attributes.
+					if(reader.Name=="scheduler" && reader.NodeType==XmlNodeType.Element){
 						id=System.Convert.ToInt32(reader.GetAttribute("id"));
 						day=System.Convert.ToInt32(reader.GetAttribute("day"));
 						hour=System.Convert.ToInt32(reader.GetAttribute("hour"));
@@ -93,6 +91,7 @@ namespace XmlComm {
 				}
 			}catch(Exception e){
 				Console.WriteLine( e.Message );
+				id=-1;
 			}finally{
 				if(reader!=null) reader.Close();
 			}
@@ -231,9 +230,10 @@ namespace XmlComm {
 		static public XmlDataSchedulerStruct SetXml( string text ) {
 			XmlDataSchedulerStruct d=new XmlDataSchedulerStruct();
 			d.FromXml(text);
-			// An id below 1, including the -1 that FromXml sets when nothing parsed, goes to the
-			// create handler, which can write the new id back through ref. Any id of 1 or more
-			// goes to the modify handler.
+			// The -1 that FromXml sets when nothing parsed goes back with no handler called. Another
+			// id below 1 goes to the create handler, which can write the new id back through ref.
+			// Any id of 1 or more goes to the modify handler.
+			if(d.id==-1) return d;
 			if(d.id<1){
 				if(setFileHandler!=null) setFileHandler(ref d.id,ref d.day,ref d.hour,ref d.min,ref d.sec,ref d.ms,ref d.performanceId);
 			}else{

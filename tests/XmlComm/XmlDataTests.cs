@@ -1,8 +1,11 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
+using System.Text.RegularExpressions;
+using System.Threading;
 using XmlComm;
 using Xunit;
 
@@ -31,11 +34,14 @@ namespace Tests.XmlComm
             {
                 n++;
                 object v = f.FieldType == typeof(int) ? (object)(n * 11) : f.FieldType == typeof(float) ? (object)(n + 0.5f)
-                    : f.FieldType == typeof(DateTime) ? (object)new DateTime(2024, 1, 2, 3, 4, n) : (object)("v" + n + " <&\"'>");
+                    : f.FieldType == typeof(DateTime) ? (object)new DateTime(2024, 1, 2, 3, 4, n, 678) : (object)("v" + n + " <&\"'>");
                 f.SetValue(data, f.Name == "id" ? id : v);
             }
             return data;
         }
+
+        // The same XML with each self-closing element written with an end tag.
+        public static string Closed(string xml) { return Regex.Replace(xml, "<(\\w+)([^>]*)/>", "<$1$2></$1>"); }
 
         [Theory]
         [InlineData(typeof(XmlDataFileStruct), typeof(XmlDataFile), "m_setFile", "m_modifyFile")]
@@ -49,9 +55,17 @@ namespace Tests.XmlComm
         public void StructRoundTripsAndSetXmlRoutesByIdToSetOrModify(Type type, Type handlers, string setEvent, string modifyEvent)
         {
             object one = Filled(type, 5), two = Filled(type, 0);
-            string xml = (string)type.GetMethod("ToXml").Invoke(one, null);
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            // Written under a culture with other date and decimal formats, read under the test's own.
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            string xml;
+            try { xml = (string)type.GetMethod("ToXml").Invoke(one, null); }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
             object back = Activator.CreateInstance(type);
             type.GetMethod("FromXml").Invoke(back, new object[] { xml });
+            Assert.Equal(one, back);
+            // Elements written with an end tag read the same as self-closing ones.
+            type.GetMethod("FromXml").Invoke(back = Activator.CreateInstance(type), new object[] { Closed(xml) });
             Assert.Equal(one, back);
 
             Array array = Array.CreateInstance(type, 2);
@@ -59,6 +73,7 @@ namespace Tests.XmlComm
             array.SetValue(two, 1);
             string list = (string)type.GetMethod("ToArrayXml").Invoke(null, new object[] { array });
             Assert.Equal(new[] { one, two }, ((Array)type.GetMethod("FromArrayXml").Invoke(null, new object[] { list })).Cast<object>());
+            Assert.Equal(new[] { one, two }, ((Array)type.GetMethod("FromArrayXml").Invoke(null, new object[] { Closed(list) })).Cast<object>());
 
             EventInfo set = handlers.GetEvent(setEvent), modify = handlers.GetEvent(modifyEvent);
             Delegate onSet = Handler(set.EventHandlerType, "set"), onModify = Handler(modify.EventHandlerType, "modify");
@@ -70,6 +85,8 @@ namespace Tests.XmlComm
                 MethodInfo setXml = handlers.GetMethod("SetXml");
                 Assert.Equal(one, setXml.Invoke(null, new object[] { xml }));
                 Assert.Equal(two, setXml.Invoke(null, new object[] { type.GetMethod("ToXml").Invoke(two, null) }));
+                // A number that does not parse reaches no handler, and the answer's id is -1.
+                Assert.Equal(-1, type.GetField("id").GetValue(setXml.Invoke(null, new object[] { Regex.Replace(xml, "=\"\\d\\d+\"", "=\"x\"") })));
             }
             finally { set.RemoveEventHandler(null, onSet); modify.RemoveEventHandler(null, onModify); }
             Assert.Equal(4, calls.Count);
@@ -82,6 +99,13 @@ namespace Tests.XmlComm
                 Assert.Equal(f.GetValue(one), ((object[])calls[1])[i]);
                 Assert.Equal(f.GetValue(two), ((object[])calls[3])[i]);
             }
+        }
+
+        [Fact]
+        public void FileWithoutScriptIsWritten()
+        {
+            Assert.Contains("script=\"\"", new XmlDataFileStruct().ToXml());
+            Assert.Contains("script=\"\"", XmlDataFileStruct.ToArrayXml(new XmlDataFileStruct[1]));
         }
     }
 }
