@@ -24,9 +24,10 @@ namespace LibWeb
 
 		public static void SetParameters()
 		{
-			// Every call captures the current settings again, so a second instance records the
-			// values the first one already changed.
-			++m_counter;
+			// Only the first instance saves the settings and changes them, so the values restored
+			// by the last UnSetParameters are the ones found before any instance.
+			if (++m_counter > 1)
+				return;
 			SetBypassEditedEntry();
 			SetDisableScriptDebugger();
 			// WinInet reads the changed settings only after it is told they changed and refreshed.

@@ -29,8 +29,16 @@ namespace LibWeb
 		~WebPlayer()
 		{
 			// Finalizers run on the finalizer thread, so Quit here calls the COM browser from
-			// another thread.
-			Close();
+			// another thread; a browser the user already closed makes it throw, which must not
+			// end the process.
+			try
+			{
+				Close();
+			}
+			catch (Exception e)
+			{
+				System.Diagnostics.Trace.WriteLineIf(mySwitch.TraceError, e.Message);
+			}
 			Parameters.UnSetParameters();
 		}
 

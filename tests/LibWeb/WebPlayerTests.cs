@@ -136,6 +136,25 @@ namespace Tests.LibWeb
         }
 
         [Fact]
+        public void NestedParametersRestoreTheSettingFoundFirst()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            System.Reflection.Assembly lib = typeof(WebPlayer).Assembly;
+            Type parameters = lib.GetType("LibWeb.Parameters"), wrapper = lib.GetType("LibWeb.Wininetwrapper");
+            Func<int> bypass = () =>
+            {
+                object[] args = { 64, 0 };
+                wrapper.GetMethod("InternetQueryOption", new[] { typeof(int), typeof(int).MakeByRefType() }).Invoke(null, args);
+                return (int)args[1];
+            };
+            int before = bypass();
+            foreach (string call in new[] { "SetParameters", "SetParameters", "UnSetParameters", "UnSetParameters" })
+                parameters.GetMethod(call).Invoke(null, null);
+            Assert.Equal(before, bypass());
+        }
+
+        [Fact]
         public void HeaderKeepsOneCookieLineAfterOtherHeaders()
         {
             Header header = new Header();
