@@ -455,6 +455,7 @@ namespace Capturer
                 if (m_file.Path.Length == 0)
                 {
                     MessageBox.Show(CommonGui.MyResourceManager.GetString("txtCaptureFileDocMsg1"), "Capturer", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
                 }
                 else
                 {

@@ -132,6 +132,11 @@ namespace Tests.Capturer
 
                 Type(doc, " HttpRequest.");
                 Assert.Contains("AddHeader", Completion(doc));
+
+                doc.File = NewFile("", "b.cs", null);
+                Ui.WhenShown(f => f.GetType().Name == "MessageBoxForm", box => box.Close());
+                doc.SaveDoc();
+                Assert.True(doc.Modified);
             }
             SignatureMethodManager methods = new SignatureMethodManager();
             Assert.Equal(new[] { "AddHeader", "Error", "Failed", "GetResponse", "GetResponseString", "Go", "Method", "Succeeded", "Uri", "Version" },
