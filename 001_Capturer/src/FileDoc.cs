@@ -168,9 +168,11 @@ namespace Capturer
            // UTF-8, matching LoadDoc's UTF-8 reader. This replaces the CodePage of 0 set above.
            this.scintillaControl1.CodePage = 65001;
 
-           // These two events drive the modified flag, and CharAdded also triggers completion.
+           // These events drive the modified flag, and CharAdded also triggers completion. Text
+           // inserted without typing (a paste, a redo) marks it through the TextDeleted handler.
            scintillaControl1.CharAdded += new Scintilla.CharAddedHandler(this.scintillaControl1_CharAdded);
            scintillaControl1.TextDeleted += new Scintilla.TextDeletedHandler(this.scintillaControl1_TextDeleted);
+           scintillaControl1.TextInserted += new Scintilla.TextInsertedHandler(this.scintillaControl1_TextDeleted);
            scintillaControl1.Property("autocompleteword", "1");
 
            this.Text = m_file.Name + " *";

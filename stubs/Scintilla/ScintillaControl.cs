@@ -2,7 +2,8 @@
 // by any registry): a multi-line text box with the members FileDoc uses. It keeps its own
 // undo/redo history, uses the clipboard, finds word starts/ends and matching braces, keeps
 // per-line marker masks drawn in a left margin, shows call tips and completion lists, and raises
-// CharAdded as the user types and TextDeleted whenever text is removed. No syntax colouring.
+// CharAdded as the user types and TextDeleted and TextInserted whenever text is removed or added.
+// No syntax colouring.
 using System;
 using System.Collections;
 using System.Drawing;
@@ -12,11 +13,13 @@ namespace Scintilla
 {
 	public delegate void CharAddedHandler(ScintillaControl pSender, int ch);
 	public delegate void TextDeletedHandler(ScintillaControl pSender, int position, int length, int linesAdded);
+	public delegate void TextInsertedHandler(ScintillaControl pSender, int position, int length, int linesAdded);
 
 	public class ScintillaControl : UserControl
 	{
 		public event CharAddedHandler CharAdded;
 		public event TextDeletedHandler TextDeleted;
+		public event TextInsertedHandler TextInserted;
 
 		private TextBox m_text = new TextBox();
 		private Panel m_margin = new Panel();
@@ -572,6 +575,9 @@ namespace Scintilla
 				int lines = old.Substring(prefix, removed).Split('\n').Length - 1;
 				TextDeleted(this, prefix, removed, -lines);
 			}
+			int inserted = now.Length - prefix - suffix;
+			if (inserted > 0 && TextInserted != null)
+				TextInserted(this, prefix, inserted, now.Substring(prefix, inserted).Split('\n').Length - 1);
 
 			char typed = m_pendingChar;
 			m_pendingChar = '\0';

@@ -133,6 +133,11 @@ namespace Tests.Capturer
                 Type(doc, " HttpRequest.");
                 Assert.Contains("AddHeader", Completion(doc));
 
+                doc.SaveDoc();
+                Clipboard.SetText("x");
+                doc.scintillaControl1.Paste();
+                Assert.True(doc.Modified);
+
                 doc.File = NewFile("", "b.cs", null);
                 Ui.WhenShown(f => f.GetType().Name == "MessageBoxForm", box => box.Close());
                 doc.SaveDoc();
