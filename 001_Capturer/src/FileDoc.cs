@@ -590,7 +590,9 @@ namespace Capturer
                pos - 1, true);
               int wordEndPos = scintillaControl1.WordEndPosition(
                pos - 1, true);
-               string textToComplete = this.scintillaControl1.Text.Substring(
+               // Positions count bytes of the UTF-8 text (CodePage 65001), so the word is cut from
+               // its bytes.
+               string textToComplete = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(this.scintillaControl1.Text),
                wordStartPos, wordEndPos - wordStartPos);
 
               // Show method parameters
@@ -613,7 +615,7 @@ namespace Capturer
               // Hide method parameters
               scintillaControl1.CallTipCancel();
 
-              string textToComplete = scintillaControl1.Text.Substring(
+              string textToComplete = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(scintillaControl1.Text),
                wordStartPos, wordEndPos - wordStartPos);
    
               // Show all public methods and properties
@@ -635,7 +637,7 @@ namespace Capturer
                // Hide method parameters
                scintillaControl1.CallTipCancel();
 
-               string textToComplete = this.scintillaControl1.Text.Substring(
+               string textToComplete = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(this.scintillaControl1.Text),
                    wordStartPos, wordEndPos - wordStartPos);
 
               // Show keywords starting with textToComplete

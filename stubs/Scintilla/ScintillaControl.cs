@@ -3,10 +3,12 @@
 // undo/redo history, uses the clipboard, finds word starts/ends and matching braces, keeps
 // per-line marker masks drawn in a left margin, shows call tips and completion lists, and raises
 // CharAdded as the user types and TextDeleted and TextInserted whenever text is removed or added.
-// No syntax colouring.
+// As in the real control, positions count bytes of the UTF-8 text when CodePage is 65001. No
+// syntax colouring.
 using System;
 using System.Collections;
 using System.Drawing;
+using System.Text;
 using System.Windows.Forms;
 
 namespace Scintilla
@@ -175,20 +177,47 @@ namespace Scintilla
 
 		public int SelectionStart
 		{
-			get { return m_text.SelectionStart; }
-			set { m_text.SelectionStart = value; }
+			get { return ToPos(m_text.SelectionStart); }
+			set { m_text.SelectionStart = ToIndex(value); }
 		}
 
 		public int SelectionEnd
 		{
-			get { return m_text.SelectionStart + m_text.SelectionLength; }
-			set { m_text.SelectionLength = Math.Max(0, value - m_text.SelectionStart); }
+			get { return ToPos(m_text.SelectionStart + m_text.SelectionLength); }
+			set { m_text.SelectionLength = Math.Max(0, ToIndex(value) - m_text.SelectionStart); }
 		}
 
 		/// <summary>
-		/// The caret: the end of the selection that SetSel moved last, else the selection end.
+		/// The position of a character index of the text: its UTF-8 byte offset when CodePage is 65001.
 		/// </summary>
+		private int ToPos(int index)
+		{
+			string text = m_text.Text;
+			index = Math.Max(0, Math.Min(index, text.Length));
+			return CodePage == 65001 ? Encoding.UTF8.GetByteCount(text.Substring(0, index)) : index;
+		}
+
+		/// <summary>
+		/// The character index of a position, the reverse of ToPos.
+		/// </summary>
+		private int ToIndex(int pos)
+		{
+			if (CodePage != 65001)
+				return pos;
+			byte[] bytes = Encoding.UTF8.GetBytes(m_text.Text);
+			return Encoding.UTF8.GetCharCount(bytes, 0, Math.Max(0, Math.Min(pos, bytes.Length)));
+		}
+
 		public int CurrentPos
+		{
+			get { return ToPos(Caret); }
+			set { SetSel(value, value); }
+		}
+
+		/// <summary>
+		/// The caret's index: the end of the selection that SetSel moved last, else the selection end.
+		/// </summary>
+		private int Caret
 		{
 			get
 			{
@@ -198,10 +227,14 @@ namespace Scintilla
 					return m_caret;
 				return m_text.SelectionStart + m_text.SelectionLength;
 			}
-			set { SetSel(value, value); }
 		}
 
 		public void SetSel(int anchor, int caret)
+		{
+			SelectIndexes(ToIndex(anchor), ToIndex(caret));
+		}
+
+		private void SelectIndexes(int anchor, int caret)
 		{
 			int length = m_text.TextLength;
 			anchor = Math.Max(0, Math.Min(anchor, length));
@@ -246,29 +279,29 @@ namespace Scintilla
 			if (from.Count == 0)
 				return;
 			object[] state = (object[])from.Pop();
-			to.Push(new object[] { m_text.Text, CurrentPos });
+			to.Push(new object[] { m_text.Text, Caret });
 			m_replaying = true;
 			m_text.Text = (string)state[0];
 			m_replaying = false;
-			SetSel((int)state[1], (int)state[1]);
+			SelectIndexes((int)state[1], (int)state[1]);
 		}
 
 		public int WordStartPosition(int pos, bool onlyWordCharacters)
 		{
 			string text = m_text.Text;
-			pos = Math.Max(0, Math.Min(pos, text.Length));
+			pos = Math.Max(0, Math.Min(ToIndex(pos), text.Length));
 			while (pos > 0 && IsWordChar(text[pos - 1]))
 				pos--;
-			return pos;
+			return ToPos(pos);
 		}
 
 		public int WordEndPosition(int pos, bool onlyWordCharacters)
 		{
 			string text = m_text.Text;
-			pos = Math.Max(0, Math.Min(pos, text.Length));
+			pos = Math.Max(0, Math.Min(ToIndex(pos), text.Length));
 			while (pos < text.Length && IsWordChar(text[pos]))
 				pos++;
-			return pos;
+			return ToPos(pos);
 		}
 
 		private static bool IsWordChar(char c)
@@ -283,7 +316,7 @@ namespace Scintilla
 		{
 			const string braces = "()[]{}<>";
 			string text = m_text.Text;
-			if (pos < 0 || pos >= text.Length)
+			if (pos < 0 || (pos = ToIndex(pos)) >= text.Length)
 				return -1;
 			int kind = braces.IndexOf(text[pos]);
 			if (kind < 0)
@@ -296,7 +329,7 @@ namespace Scintilla
 				if (text[i] == open) depth += step;
 				else if (text[i] == close) depth -= step;
 				if (depth == 0)
-					return i;
+					return ToPos(i);
 			}
 			return -1;
 		}
@@ -312,6 +345,7 @@ namespace Scintilla
 		{
 			string text = m_text.Text;
 			int line = 0;
+			pos = ToIndex(pos);
 			for (int i = 0; i < pos && i < text.Length; i++)
 				if (text[i] == '\n')
 					line++;
@@ -335,7 +369,7 @@ namespace Scintilla
 		public void GotoLine(int line)
 		{
 			int pos = PositionFromLine(line);
-			SetSel(pos, pos);
+			SelectIndexes(pos, pos);
 			m_text.ScrollToCaret();
 		}
 
@@ -424,7 +458,7 @@ namespace Scintilla
 		#region call tips and completion
 		public void CallTipShow(int pos, string definition)
 		{
-			m_tip.Show(definition, m_text, CaretPoint(pos));
+			m_tip.Show(definition, m_text, CaretPoint(ToIndex(pos)));
 		}
 
 		public void CallTipCancel()
@@ -448,8 +482,8 @@ namespace Scintilla
 				m_list.Visible = false;
 				return;
 			}
-			m_listStart = CurrentPos - lenEntered;
-			Point p = CaretPoint(CurrentPos);
+			m_listStart = ToIndex(CurrentPos - lenEntered);
+			Point p = CaretPoint(Caret);
 			m_list.Location = new Point(m_text.Left + p.X, m_text.Top + p.Y + Font.Height + 2);
 			m_list.Visible = true;
 			m_list.BringToFront();
@@ -463,7 +497,7 @@ namespace Scintilla
 		/// </summary>
 		private void AutoCSelect()
 		{
-			int caret = CurrentPos;
+			int caret = Caret;
 			if (caret < m_listStart && IsAutoCGetCancelAtStart)
 			{
 				m_list.Visible = false;
@@ -497,7 +531,7 @@ namespace Scintilla
 			m_list.Visible = false;
 			if (word == null)
 				return;
-			SetSel(m_listStart, CurrentPos);
+			SelectIndexes(m_listStart, Caret);
 			m_text.SelectedText = word;
 			m_text.Focus();
 		}

@@ -133,6 +133,9 @@ namespace Tests.Capturer
                 Type(doc, " HttpRequest.");
                 Assert.Contains("AddHeader", Completion(doc));
 
+                Type(doc, " café pu");
+                Assert.Equal(new[] { "public" }, Completion(doc));
+
                 doc.SaveDoc();
                 Clipboard.SetText("x");
                 doc.scintillaControl1.Paste();
