@@ -311,7 +311,7 @@ namespace Capturer
 		}
 
 		/// <summary>
-		/// Raised on another thread when the test's program ends.
+		/// Raised when the test's program ends.
 		/// </summary>
 		private void ProcessExited(object sender, EventArgs e)
 		{

@@ -710,8 +710,8 @@ namespace Capturer
 		{
 			if(m_assemblyLocation!=null)
 			{		    
-				// The flag is raised before the old process is killed, so the Exited handler of
-				// the killed process clears it again.
+				// The flag is raised before the old process is killed; the Exited handler of the
+				// killed process leaves the new run's state alone.
 				inProcess = true;
 				
 				if(process!=null)
@@ -725,6 +725,8 @@ namespace Capturer
 				// Exited is raised only when this is true; both Exited and Disposed reset the
 				// state, so the handler can run more than once for one process.
 				process.EnableRaisingEvents = true;
+				// Exited is handled on this window's thread, as Go and Stop are.
+				process.SynchronizingObject = this;
 				
 				process.Exited += new EventHandler(process_Exited);
 				process.Disposed += new EventHandler(process_Exited);
@@ -738,6 +740,9 @@ namespace Capturer
 
 		private void process_Exited(object sender, EventArgs e)
 		{
+			// A run that Go has already replaced changes nothing.
+			if(sender!=process)
+				return;
 			// Dropping the reference makes Stop a no-op until the next Go.
 			process = null;
 

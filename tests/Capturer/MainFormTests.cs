@@ -144,8 +144,12 @@ namespace Tests.Capturer
             Control editor = Ui.Find(doc.scintillaControl1, c => c is TextBox);
             Assert.True(Key(editor, Keys.F5));
             Assert.True(Explorer(form).InProcess);
+            Explorer(form).Go();
+            Process second = Ui.Field<Process>(Explorer(form), "process");
+            Ui.Until(() => !Explorer(form).InProcess, 2000);
             Assert.True(Key(editor, Keys.Shift | Keys.F5));
             Assert.True(Ui.Until(() => Ui.Field<StatusBar>(form, "statusBar").Text == "Process ended"));
+            Assert.True(second.WaitForExit(10000));
             Assert.True(Shown(form, "&Test", "&Run").Enabled);
 
             doc.scintillaControl1.SetSel(0, 0);
