@@ -171,7 +171,7 @@ namespace Capturer
 				// name that escapes that folder is reported here, before any download starts.
 				m_test.Path=ResolveInside(Path.GetDirectoryName(Application.ExecutablePath),m_test.Name);
 			}
-			catch (IOException except)
+			catch (Exception except)
 			{
 				MessageBox.Show(except.Message,"Capturer");
 				m_test=null;
@@ -373,7 +373,7 @@ namespace Capturer
 					m_test.Files.Add(file);
 				}
 			}
-			catch (IOException except)
+			catch (Exception except)
 			{
 				MessageBox.Show(except.Message,"Capturer");
 				DialogResult=DialogResult.Cancel;
