@@ -257,7 +257,9 @@ namespace Capturer
 			for(int i = 0; i < m_files.Count; i++)
 			{
 				SFile file =(SFile)(m_files[i]);
-				file.Publish(m_host, m_port, m_id);
+				// A file missing on disk is not sent and gets no response, so it releases here.
+				if(!file.Publish(m_host, m_port, m_id))
+					HTTPClientSynchronizer.Release();
 			}
 
 			// Waits up to 30 seconds, that is 30000 ms, for every FileResponse to call Release.
