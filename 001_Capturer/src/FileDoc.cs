@@ -168,9 +168,11 @@ namespace Capturer
            // UTF-8, matching LoadDoc's UTF-8 reader. This replaces the CodePage of 0 set above.
            this.scintillaControl1.CodePage = 65001;
 
-           // These two events drive the modified flag, and CharAdded also triggers completion.
+           // These events drive the modified flag, and CharAdded also triggers completion. Text
+           // inserted without typing (a paste, a redo) marks it through the TextDeleted handler.
            scintillaControl1.CharAdded += new Scintilla.CharAddedHandler(this.scintillaControl1_CharAdded);
            scintillaControl1.TextDeleted += new Scintilla.TextDeletedHandler(this.scintillaControl1_TextDeleted);
+           scintillaControl1.TextInserted += new Scintilla.TextInsertedHandler(this.scintillaControl1_TextDeleted);
            scintillaControl1.Property("autocompleteword", "1");
 
            this.Text = m_file.Name + " *";
@@ -455,6 +457,7 @@ namespace Capturer
                 if (m_file.Path.Length == 0)
                 {
                     MessageBox.Show(CommonGui.MyResourceManager.GetString("txtCaptureFileDocMsg1"), "Capturer", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    return;
                 }
                 else
                 {
@@ -587,7 +590,9 @@ namespace Capturer
                pos - 1, true);
               int wordEndPos = scintillaControl1.WordEndPosition(
                pos - 1, true);
-               string textToComplete = this.scintillaControl1.Text.Substring(
+               // Positions count bytes of the UTF-8 text (CodePage 65001), so the word is cut from
+               // its bytes.
+               string textToComplete = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(this.scintillaControl1.Text),
                wordStartPos, wordEndPos - wordStartPos);
 
               // Show method parameters
@@ -610,7 +615,7 @@ namespace Capturer
               // Hide method parameters
               scintillaControl1.CallTipCancel();
 
-              string textToComplete = scintillaControl1.Text.Substring(
+              string textToComplete = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(scintillaControl1.Text),
                wordStartPos, wordEndPos - wordStartPos);
    
               // Show all public methods and properties
@@ -632,7 +637,7 @@ namespace Capturer
                // Hide method parameters
                scintillaControl1.CallTipCancel();
 
-               string textToComplete = this.scintillaControl1.Text.Substring(
+               string textToComplete = Encoding.UTF8.GetString(Encoding.UTF8.GetBytes(this.scintillaControl1.Text),
                    wordStartPos, wordEndPos - wordStartPos);
 
               // Show keywords starting with textToComplete
