@@ -36,7 +36,7 @@ namespace DBComm
 		/// </summary>
 		public static void GetRun(ref string[] name, ref DateTime[] time, ref int[] ids, ref int[] testids)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getRunTestList", cnx);
@@ -79,7 +79,7 @@ namespace DBComm
 		/// </summary>
 		public static void GetUsersTime(int runId, ref DateTime[] date, ref int[] type)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getUsersTime", cnx);
@@ -122,7 +122,7 @@ namespace DBComm
 		/// </summary>
 		public static void GetErrorTime(int runId, ref DateTime[] date, ref int[] type)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getErrorTime", cnx);
@@ -160,7 +160,7 @@ namespace DBComm
 
 		public static int GetPerfTime(int runId, ref string[] name, ref DateTime[] time, ref double[] minRef, ref double[] moyRef, ref double[] maxRef, ref double[] minRoll, ref double[] moyRoll, ref double[] maxRoll, ref double[] curr)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getPerfTime", cnx);
@@ -238,7 +238,7 @@ namespace DBComm
 		/// </summary>
 		public static int GetTimerTime(int runId, ref string[] name, ref DateTime[] time, ref double[] delay)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getTimerTime", cnx);
@@ -292,7 +292,7 @@ namespace DBComm
 		/// </summary>
 		public static void GetACPData(int runId, ref double[][] vals)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getACPData", cnx);

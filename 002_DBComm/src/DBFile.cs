@@ -16,7 +16,7 @@ namespace DBComm
 
 		public void Create(ref int id, ref string name, ref int version, ref string script, ref int type, ref int testid)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_addFile", cnx);
@@ -71,7 +71,7 @@ namespace DBComm
 		/// </summary>
 		public void Get(ref int id, ref string name, ref int version, ref string script, ref int type, ref int testid)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getFile", cnx);
@@ -101,7 +101,7 @@ namespace DBComm
 		/// </summary>
 		public void Modify(ref int id, ref string name, ref int version, ref string script, ref int type, ref int testid)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_modifyFile", cnx);
@@ -151,7 +151,7 @@ namespace DBComm
 		/// </summary>
 		public void List(ref int[] id, ref string[] name, ref int[]version, ref string[] script, ref int[] type, ref int[] testid)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_listFile", cnx);
@@ -202,7 +202,7 @@ namespace DBComm
 		/// </summary>
 		public void ListWithTestId(int test_id, ref int[] id, ref string[] name, ref int[]version, ref string[] script, ref int[] type, ref int[] testid)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_listFileWithTestId", cnx);

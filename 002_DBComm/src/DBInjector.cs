@@ -16,7 +16,7 @@ namespace DBComm
 
 		public void Create(ref int id, ref string url, ref int port, ref int run_id, ref string script, ref string varfilename, ref int delay)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_addInjector", cnx);
@@ -73,7 +73,7 @@ namespace DBComm
 		/// </summary>
 		public void Get(ref int id, ref string url, ref int port, ref int run_id, ref string script, ref string varfilename, ref int delay)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_getInjector", cnx);
@@ -105,7 +105,7 @@ namespace DBComm
 		/// </summary>
 		public void Modify(ref int id, ref string url, ref int port, ref int run_id, ref string script, ref string varfilename, ref int delay)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_modifyInjector", cnx);
@@ -159,7 +159,7 @@ namespace DBComm
 		/// </summary>
 		public void List(ref int[] id, ref string[] url, ref int[] port, ref int[] run_id, ref string[] script, ref string[] varfilename, ref int[] delay)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_listInjector", cnx);
@@ -215,7 +215,7 @@ namespace DBComm
 		/// </summary>
 		public void ListWithRunId(int runid, ref int[] id, ref string[] url, ref int[] port, ref int[] run_id, ref string[] script, ref string[] varfilename, ref int[] delay)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_listInjectorWithRunId", cnx);
@@ -274,7 +274,7 @@ namespace DBComm
 		/// </summary>
 		public void Delete(int id)
 		{
-			SqlConnection cnx = new SqlConnection(connectString);
+			using SqlConnection cnx = new SqlConnection(connectString);
 			cnx.Open();
 
 			SqlCommand cmd = new SqlCommand("up_deleteInjector", cnx);

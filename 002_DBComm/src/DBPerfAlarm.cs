@@ -18,7 +18,7 @@ namespace DBComm
 		/// </summary>
 		public void Create(ref int id, ref string  name, ref int  valtype, ref int  optype, ref float  threshold, ref int  performanceid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_addPerfAlarm", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -84,7 +84,7 @@ namespace DBComm
 		/// </summary>
 		public void Get(ref int id, ref string name, ref int valtype, ref int optype, ref float threshold, ref int performanceid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_getPerfAlarm", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -118,7 +118,7 @@ namespace DBComm
 		/// </summary>
 		public void Modify(ref int id, ref string  name, ref int  valtype, ref int  optype, ref float  threshold, ref int  performanceid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_modifyPerfAlarm", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -167,7 +167,7 @@ namespace DBComm
 		/// </summary>
 		public void List(ref int[] id, ref string[] name, ref int[] valtype, ref int[] optype, ref float[] threshold, ref int[] performanceid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_listPerfAlarm", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -222,7 +222,7 @@ namespace DBComm
 		/// </summary>
 		public void ListWithPerformanceId(int performance_id, ref int[] id, ref string[] name, ref int[] valtype, ref int[] optype, ref float[] threshold, ref int[] performanceid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_listPerfAlarmWithPerformanceId", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -270,7 +270,7 @@ namespace DBComm
 
 		public void Delete(int id)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_deletePerfAlarm", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	

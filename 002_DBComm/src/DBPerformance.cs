@@ -17,7 +17,7 @@ namespace DBComm
 		/// </summary>
 		public void Create(ref int id, ref string name, ref string category, ref string countername, ref string  instance, ref int  injectorid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_addPerformance", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -77,7 +77,7 @@ namespace DBComm
 		/// </summary>
 		public void Get(ref int id, ref string name, ref string category, ref string countername, ref string instance, ref int injectorid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_getPerformance", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -108,7 +108,7 @@ namespace DBComm
 		/// </summary>
 		public void Modify(ref int id, ref string name, ref string category, ref string countername, ref string  instance, ref int  injectorid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_modifyPerformance", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -157,7 +157,7 @@ namespace DBComm
 		/// </summary>
 		public void List(ref int[] id, ref string[] name, ref string[] category, ref string[] countername, ref string[] instance, ref int[] injectorid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_listPerformance", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -210,7 +210,7 @@ namespace DBComm
 		/// </summary>
 		public void ListWithInjectorId(int injector_id, ref int[] id, ref string[] name, ref string[] category, ref string[] countername, ref string[] instance, ref int[] injectorid)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_listPerformanceWithInjectorId", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -256,7 +256,7 @@ namespace DBComm
 
 		public void Delete(int id)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_deletePerformance", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	

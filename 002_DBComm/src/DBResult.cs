@@ -17,7 +17,7 @@ namespace DBComm
 		/// </summary>
 		public void ListResultWithInjectorId(int injector_id, ref int[] id, ref string[] name, ref DateTime[] time, ref int[] type, ref int[] number, ref double[] delay, ref double[] minRoll, ref double[] moyRoll, ref double[] maxRoll, ref double[] minRef, ref double[] moyRef, ref double[] maxRef, ref double[] curr, ref double[] value, ref int[] counter)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_listResultWithInjectorId", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	
@@ -126,7 +126,7 @@ namespace DBComm
 		/// </summary>
 		public void ListResultWithRunId(int run_id, ref int[] id, ref string[] name, ref DateTime[] time, ref int[] type, ref int[] number, ref double[] delay, ref double[] minRoll, ref double[] moyRoll, ref double[] maxRoll, ref double[] minRef, ref double[] moyRef, ref double[] maxRef, ref double[] curr, ref double[] value, ref int[] counter, ref int[] injector_id)
 		{
-			SqlConnection connect = new SqlConnection(connectString);
+			using SqlConnection connect = new SqlConnection(connectString);
 			connect.Open();
 			SqlCommand cmd = new SqlCommand("up_listResultWithRunId", connect);
 			cmd.CommandType = System.Data.CommandType.StoredProcedure;	

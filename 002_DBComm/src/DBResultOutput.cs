@@ -54,7 +54,7 @@ namespace DBComm
 		/// <param name="injId">Injector id</param>
 		public void AddNewUser(int userId, DateTime time, int status, int injId)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandre = new SqlCommand("up_addResult", connection);
 			commandre.CommandType = CommandType.StoredProcedure;
@@ -92,8 +92,8 @@ namespace DBComm
 			// as a failure, even though the insert may have run.
 			if ( (int) commandre.Parameters["RETURN_VALUE"].Value != 1 )
 			{
-				// The connection is closed before the throw. An exception raised by Open or
-				// ExecuteNonQuery itself leaves this connection unclosed.
+				// The connection is closed before the throw; one raised by Open or ExecuteNonQuery
+				// itself closes it through its using.
 				connection.Close();
 				throw new ApplicationException();
 			}
@@ -109,7 +109,7 @@ namespace DBComm
 		/// <param name="injId">Injector id</param>
 		public void AddDeleteUser(int userId, DateTime time, int status, int injId)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandre = new SqlCommand("up_addResult", connection);
 			commandre.CommandType = CommandType.StoredProcedure;
@@ -157,7 +157,7 @@ namespace DBComm
 		/// <param name="time">current time</param>
 		/// <param name="injId">Injector id</param>
 		public void AddError(string name, int number, int userId, DateTime time, int injId) {
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandre = new SqlCommand("up_addError", connection);
 			commandre.CommandType = CommandType.StoredProcedure;
@@ -210,7 +210,7 @@ namespace DBComm
 		/// <param name="time">current time</param>
 		/// <param name="injId">Injector id</param>
 		public void AddTimer(string name, TimeSpan delay, int userId, DateTime time, int injId) {
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandre = new SqlCommand("up_addTimer", connection);
 			commandre.CommandType = CommandType.StoredProcedure;
@@ -257,7 +257,7 @@ namespace DBComm
 		/// </summary>
 		public void AddPerf(string name, double minRef, double moyRef, double maxRef, double minRoll, double moyRoll, double maxRoll, double curr, DateTime time, int injId)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			// Stored procedure to execute
 			SqlCommand commandre = new SqlCommand("up_addPerf", connection);
@@ -331,7 +331,7 @@ namespace DBComm
 		/// <param name="injId">Injector Id</param>
 		public void AddAlarm(string name, int id, int type, int op, double threshold, double val, DateTime time, int injId )
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 				connection.Open();
 			// Stored procedure to execute
 			SqlCommand commandre = new SqlCommand("up_addAlarm", connection);

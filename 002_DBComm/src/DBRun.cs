@@ -25,7 +25,7 @@ namespace DBComm
 		public void Create(ref int id, ref int testid, ref DateTime date, ref String controllerurl, ref int controllerport,
 		                                       ref String collectorurl, ref int collectorport)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandre = new SqlCommand("up_addRun", connection);
 			commandre.CommandType = CommandType.StoredProcedure;
@@ -75,7 +75,7 @@ namespace DBComm
 		public void Get(ref int id, ref int testid, ref DateTime date, ref String controllerurl, ref int controllerport,
 		                                    ref String collectorurl, ref int collectorport)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandge = new SqlCommand("up_getRun", connection);
 			commandge.CommandType = CommandType.StoredProcedure;
@@ -106,7 +106,7 @@ namespace DBComm
 		public void Modify(ref int id, ref int testid, ref DateTime date, ref String controllerurl, ref int controllerport,
 		                                       ref String collectorurl, ref int collectorport)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandme = new SqlCommand("up_modifyRun", connection);
 			commandme.CommandType = CommandType.StoredProcedure;
@@ -152,7 +152,7 @@ namespace DBComm
 		public void List(ref int[] id, ref int[] testid, ref DateTime[] date, ref String[] controllerurl, ref int[] controllerport,
 		                                     ref String[] collectorurl, ref int[] collectorport)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandli = new SqlCommand("up_listRun", connection);
 			commandli.CommandType = CommandType.StoredProcedure;
@@ -208,7 +208,7 @@ namespace DBComm
 		public void ListWithTestId(int test_id, ref int[] id, ref int[] testid, ref DateTime[] date, ref String[] controllerurl, ref int[] controllerport,
 		                                     ref String[] collectorurl, ref int[] collectorport)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandli = new SqlCommand("up_listRunWithTestId", connection);
 			commandli.CommandType = CommandType.StoredProcedure;
@@ -261,7 +261,7 @@ namespace DBComm
 		/// </summary>
 		public void Delete(int id)
 		{
-			SqlConnection connection = new SqlConnection(connectString);
+			using SqlConnection connection = new SqlConnection(connectString);
 			connection.Open();
 			SqlCommand commandde = new SqlCommand("up_deleteRun", connection);
 			commandde.CommandType = CommandType.StoredProcedure;

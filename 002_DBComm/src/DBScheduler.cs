@@ -23,7 +23,7 @@ namespace DBComm
 		public void Create( ref int id, ref int day, ref int hour, ref int min, ref int sec, ref int ms, ref int performanceid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -94,7 +94,7 @@ namespace DBComm
 		public void Get( ref int id, ref int day, ref int hour, ref int min, ref int sec, ref int ms, ref int performanceid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -134,7 +134,7 @@ namespace DBComm
 		public void Modify( ref int id, ref int day, ref int hour, ref int min, ref int sec, ref int ms, ref int performanceid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -195,7 +195,7 @@ namespace DBComm
 		public void List( ref int[] id, ref int[] day, ref int[] hour, ref int[] min, ref int[] sec, ref int[] ms, ref int[] performanceid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -259,7 +259,7 @@ namespace DBComm
 		public void ListWithPerformanceId( int performance_id, ref int[] id, ref int[] day, ref int[] hour, ref int[] min, ref int[] sec, ref int[] ms, ref int[] performanceid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -325,7 +325,7 @@ namespace DBComm
 		public void Delete( int id )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation

@@ -22,7 +22,7 @@ namespace DBComm
 		public void Create( ref int id, ref string name, ref DateTime date, ref int version, ref string language )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -82,7 +82,7 @@ namespace DBComm
 		{
 
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -114,7 +114,7 @@ namespace DBComm
 		public void Modify( ref int id, ref string name, ref DateTime date, ref int version, ref string language )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -167,7 +167,7 @@ namespace DBComm
 		public void List( ref int[] id, ref string[] name, ref DateTime[] date, ref int[] version, ref string[] language )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation

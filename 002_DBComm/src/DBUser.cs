@@ -22,7 +22,7 @@ namespace DBComm
 		public void Create( ref int id, ref int vuid, ref int injectorid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -70,7 +70,7 @@ namespace DBComm
 		public void Get( ref int id, ref int vuid, ref int injectorid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -104,7 +104,7 @@ namespace DBComm
 		public void Modify( ref int id, ref int vuid, ref int injectorid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -149,7 +149,7 @@ namespace DBComm
 		public void List( ref int[] id, ref int[] vuid, ref int[] injectorid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -193,7 +193,7 @@ namespace DBComm
 		public void ListWithInjectorId( int injector_id,  ref int[] id, ref int[] vuid, ref int[] injectorid )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation
@@ -242,7 +242,7 @@ namespace DBComm
 		public void Delete( int id )
 		{
 			// SQL Connection
-			SqlConnection acn = new SqlConnection( connectString );
+			using SqlConnection acn = new SqlConnection( connectString );
 			acn.Open();
 
 			// SQL Command creation

@@ -236,6 +236,19 @@ namespace Tests.DBComm
         }
 
         [Fact]
+        public void ACallThatFailsReleasesItsConnection()
+        {
+            // A pool of one connection: a failed call that kept it would make the next call time out.
+            DBPerfAlarm db = new DBPerfAlarm();
+            db.ConnexionStringBuild(Db.Cnx + "Max Pool Size=1;Connect Timeout=3;");
+            int id = 0, valtype = 300, optype = 0, perf = Db.NewKey(); string name = "cpu"; float threshold = 1;
+            Assert.ThrowsAny<Exception>(() => db.Create(ref id, ref name, ref valtype, ref optype, ref threshold, ref perf));
+            int[] ids = null, valtypes = null, optypes = null, perfs = null; string[] names = null; float[] thresholds = null;
+            db.ListWithPerformanceId(perf, ref ids, ref names, ref valtypes, ref optypes, ref thresholds, ref perfs);
+            Assert.Empty(ids);
+        }
+
+        [Fact]
         public void WrongPasswordFailsToOpen()
         {
             SqlConnectionStringBuilder b = new SqlConnectionStringBuilder(Db.Cnx);
