@@ -58,8 +58,8 @@ namespace DBComm
 				// just read.
 				rdr.NextResult();
 
-				// A row is added to the measurement lists only when the paired set has a row. The
-				// copy loop below expects numberList to be as long as idList.
+				// The measurement lists get the paired set's row, or zeros when it has none, so the
+				// copy loop below finds them as long as idList.
 				if (rdr.Read()) {
 					numberList.Add(rdr.GetInt32(0));
 					// Convert lets decimal, real or float columns all arrive as double.
@@ -73,6 +73,12 @@ namespace DBComm
 					currList.Add(Convert.ToDouble(rdr.GetValue(8)));
 					valueList.Add(Convert.ToDouble(rdr.GetValue(9)));
 					counterList.Add(rdr.GetInt32(10));
+				}
+				else {
+					numberList.Add(0);
+					foreach (ArrayList list in new ArrayList[] { delayList, minRollList, moyRollList, maxRollList, minRefList, moyRefList, maxRefList, currList, valueList })
+						list.Add(0.0);
+					counterList.Add(0);
 				}
 
 				// This advances to the next header set, so the outer Read continues with the next
@@ -177,6 +183,13 @@ namespace DBComm
 					// Column 11 exists only in this procedure's measurement set and is read as a
 					// non-null int.
 					injector_idList.Add(rdr.GetInt32(11));
+				}
+				else {
+					numberList.Add(0);
+					foreach (ArrayList list in new ArrayList[] { delayList, minRollList, moyRollList, maxRollList, minRefList, moyRefList, maxRefList, currList, valueList })
+						list.Add(0.0);
+					counterList.Add(0);
+					injector_idList.Add(0);
 				}
 
 				// Skips ahead to the next pair of sets before the outer Read runs.
