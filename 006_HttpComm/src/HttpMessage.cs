@@ -97,7 +97,7 @@ namespace HttpComm
 					break;
 				}
 
-				while(current != 13)
+				while(current != 13 && current != -1)
 				{
 					memory.WriteByte((byte)current);
 					current = stream.ReadByte();
@@ -106,7 +106,7 @@ namespace HttpComm
 				memory.WriteByte((byte)current);
 				current = stream.ReadByte();
 				memory.WriteByte((byte)current);
-			}while(stream.DataAvailable);
+			}while(current != -1);
 
 			if(!found)
 			{
@@ -152,6 +152,10 @@ namespace HttpComm
 			while(str != null && str != string.Empty)
 			{
 				string[] parts = str.Split(new char[] { ':' }, 2);
+				if(parts.Length < 2)
+				{
+					this.ThrowBadRequest();
+				}
 				string key = parts[0].Trim();
 				this.Headers[key] = parts[1].Trim();
 
@@ -191,11 +195,11 @@ namespace HttpComm
 				int length = stream.Read(buffer, 0, Math.Min(buffer.Length, size - offset));
 				if(length <= 0)
 				{
-					break;
+					this.ThrowBadRequest();
 				}
 				data.Write(buffer, 0, length);
 				offset += length;
-			}while(offset < size && stream.DataAvailable);
+			}while(offset < size);
 
 			this.body = data.ToArray();
 		}

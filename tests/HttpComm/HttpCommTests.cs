@@ -33,6 +33,21 @@ namespace Tests.HttpComm
             }
         }
 
+        // Sends each part after a pause (null: closes its sending side) and reads the answer.
+        static string Raw(int port, params string[] parts)
+        {
+            Socket raw = Connect(port);
+            raw.ReceiveTimeout = 10000;
+            foreach (string part in parts)
+            {
+                Thread.Sleep(300);
+                if (part == null) raw.Shutdown(SocketShutdown.Send); else raw.Send(Encoding.ASCII.GetBytes(part));
+            }
+            HttpMessage answer = new HttpMessage();
+            answer.Receive(new NetworkStream(raw, true));
+            return answer.Status + " " + answer.Reason + " " + Encoding.UTF8.GetString(answer.Body);
+        }
+
         [Fact]
         public void ServerAnswersSendersConnectionsAndBadRequestsUntilStopped()
         {
@@ -49,6 +64,10 @@ namespace Tests.HttpComm
                 raw.ReceiveTimeout = 10000;
                 Assert.StartsWith("HTTP/1.1 400 Bad request\r\n", Encoding.ASCII.GetString(buffer, 0, raw.Receive(buffer)));
                 raw.Close();
+                Assert.Equal("400 Bad request ", Raw(port, "POST /x HTTP/1.1\r\nNoColon\r\n\r\n"));
+                Assert.Equal("400 Bad request ", Raw(port, "POST /x HT", null));
+                Assert.Equal("200 OK POST /x abc", Raw(port, "POST /x HTTP/1.1\r\n", "Content-Length: 3\r\n", "\r\nab", "c"));
+                Assert.Equal("400 Bad request ", Raw(port, "POST /x HTTP/1.1\r\nContent-Length: 3\r\n\r\nab", null));
 
                 ArrayList answers = ArrayList.Synchronized(new ArrayList());
                 for (int i = 0; i < 20; i++)
