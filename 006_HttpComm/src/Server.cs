@@ -45,12 +45,10 @@ namespace HttpComm
 
 		public void ThreadProc()
 		{
-			IPAddress addr = Dns.Resolve(this._hostname).AddressList[0];
-
-			listener = new TcpListener(addr, this._port);
-
 			try 
 			{
+				IPAddress addr = Dns.Resolve(this._hostname).AddressList[0];
+				listener = new TcpListener(addr, this._port);
 				listener.Start();
 
 				while (!m_bStop)
