@@ -96,6 +96,7 @@ namespace HttpComm
 			}
 			catch(Exception e)
 			{
+				socket.Close();
 				Console.Error.WriteLine(e.Message);
 			}
 		}
