@@ -72,6 +72,7 @@ namespace HttpComm
 		{
 			try
 			{
+				lock(this._stream)
 				while(this._queue.Count > 0)
 				{
 					HttpMessage request = (HttpMessage)this._queue.Dequeue();
