@@ -112,6 +112,10 @@ namespace HttpComm
 			{
 				Console.Error.WriteLine(e.Message);
 			}
+			catch(System.IO.IOException e)
+			{
+				Console.Error.WriteLine(e.Message);
+			}
 		}
 	}
 }
