@@ -72,6 +72,7 @@ namespace HttpComm
 		{
 			try
 			{
+				lock(this._stream)
 				while(this._queue.Count > 0)
 				{
 					HttpMessage request = (HttpMessage)this._queue.Dequeue();
@@ -108,6 +109,10 @@ namespace HttpComm
 				e.Error.Send(this._stream);
 			}
 			catch(SocketException e)
+			{
+				Console.Error.WriteLine(e.Message);
+			}
+			catch(System.IO.IOException e)
 			{
 				Console.Error.WriteLine(e.Message);
 			}
