@@ -114,7 +114,7 @@ namespace XmlComm {
 			writer.WriteStartDocument( true );
 			writer.WriteStartElement( "test","");
 			writer.WriteAttributeString("id",id.ToString());
-			// A null name or language omits the attribute, and FromXml then reads null back.
+			// A null name or language is written as an empty attribute, and FromXml then reads "" back.
 			writer.WriteAttributeString("name",name);
 			writer.WriteAttributeString("date",date.ToString("yyyy-MM-ddTHH:mm:ss.FFFFFFF",CultureInfo.InvariantCulture));
 			writer.WriteAttributeString("version",version.ToString());
