@@ -89,7 +89,7 @@ namespace DBComm
 				// Test id and both ports are read with GetString and converted. This requires
 				// up_getRun to return them as text, unlike List, which reads them with GetInt32.
 				testid = Convert.ToInt32(data_reader.GetString(0));
-				date = (DateTime) data_reader.GetDateTime(1);
+				date = data_reader.GetDateTime(1);
 				controllerurl = data_reader.GetString(2);
 				controllerport = Convert.ToInt32(data_reader.GetString(3));
 				collectorurl = data_reader.GetString(4);

@@ -100,10 +100,10 @@ namespace DBComm
 			// Results
 			if( dr.Read() == true )
 			{
-				name = (string) dr.GetString( 0 );
-				date = (DateTime) dr.GetDateTime( 1 );
-				version = (int) dr.GetInt32( 2 );
-				language = (string) dr.GetString( 3 );
+				name = dr.GetString( 0 );
+				date = dr.GetDateTime( 1 );
+				version = dr.GetInt32( 2 );
+				language = dr.GetString( 3 );
 			}
 
 			// SQL Connection close
