@@ -273,21 +273,21 @@ namespace Capturer
             // menuItemCut
             // 
             this.menuItemCut.Index = 3;
-            this.menuItemCut.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.CtrlX));
+            this.menuItemCut.Shortcut = System.Windows.Forms.Shortcut.CtrlX;
             this.menuItemCut.Text = "Cut";
             this.menuItemCut.Click += new System.EventHandler(this.menuItemCut_Click);
             // 
             // menuItemCopy
             // 
             this.menuItemCopy.Index = 4;
-            this.menuItemCopy.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.CtrlC));
+            this.menuItemCopy.Shortcut = System.Windows.Forms.Shortcut.CtrlC;
             this.menuItemCopy.Text = "Copy";
             this.menuItemCopy.Click += new System.EventHandler(this.menuItemCopy_Click);
             // 
             // menuItemPaste
             // 
             this.menuItemPaste.Index = 5;
-            this.menuItemPaste.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.CtrlV));
+            this.menuItemPaste.Shortcut = System.Windows.Forms.Shortcut.CtrlV;
             this.menuItemPaste.Text = "Paste";
             this.menuItemPaste.Click += new System.EventHandler(this.menuItemPaste_Click);
             // 
@@ -333,21 +333,21 @@ namespace Capturer
             // menuItemToogleBook
             // 
             this.menuItemToogleBook.Index = 0;
-            this.menuItemToogleBook.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.CtrlF2));
+            this.menuItemToogleBook.Shortcut = System.Windows.Forms.Shortcut.CtrlF2;
             this.menuItemToogleBook.Text = "Toogle Bookmark";
             this.menuItemToogleBook.Click += new System.EventHandler(this.menuItemToogleBook_Click);
             // 
             // menuItemNextbookmark
             // 
             this.menuItemNextbookmark.Index = 1;
-            this.menuItemNextbookmark.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.F2));
+            this.menuItemNextbookmark.Shortcut = System.Windows.Forms.Shortcut.F2;
             this.menuItemNextbookmark.Text = "Next Bookmark";
             this.menuItemNextbookmark.Click += new System.EventHandler(this.menuItemNextbookmark_Click);
             // 
             // menuItemPreviousBookmark
             // 
             this.menuItemPreviousBookmark.Index = 2;
-            this.menuItemPreviousBookmark.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.ShiftF2));
+            this.menuItemPreviousBookmark.Shortcut = System.Windows.Forms.Shortcut.ShiftF2;
             this.menuItemPreviousBookmark.Text = "Previous Bookmark";
             this.menuItemPreviousBookmark.Click += new System.EventHandler(this.menuItemPreviousBookmark_Click);
             // 
@@ -412,7 +412,7 @@ namespace Capturer
             // menuItemCtxSelectAll
             // 
             this.menuItemCtxSelectAll.Index = 7;
-            this.menuItemCtxSelectAll.Shortcut = ((System.Windows.Forms.Shortcut)(System.Windows.Forms.Shortcut.CtrlA));
+            this.menuItemCtxSelectAll.Shortcut = System.Windows.Forms.Shortcut.CtrlA;
             this.menuItemCtxSelectAll.Text = "Select All";
             this.menuItemCtxSelectAll.Click += new System.EventHandler(this.menuItemCtxSelectAll_Click);
             // 
