@@ -257,7 +257,7 @@ namespace Capturer
             // 
             this.menuItemUndo.Index = 0;
             this.menuItemUndo.Text = "Undo";
-            this.menuItemUndo.Click += new System.EventHandler(this.menuItem2_Click);
+            this.menuItemUndo.Click += new System.EventHandler(this.menuItemUndo_Click);
             // 
             // menuItemRedo
             // 
@@ -438,9 +438,9 @@ namespace Capturer
         }
 
         /// <summary>
-        /// Despite its name, this handles the Edit menu's Undo item.
+        /// Handles the Edit menu's Undo item.
         /// </summary>
-        private void menuItem2_Click(object sender, System.EventArgs e)
+        private void menuItemUndo_Click(object sender, System.EventArgs e)
         {
             scintillaControl1.Undo();
         }
