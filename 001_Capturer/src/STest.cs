@@ -110,8 +110,7 @@ namespace Capturer
 						if (r.IsStartElement())
 						{
 							SFile file = new SFile();
-							string temp = r.ReadOuterXml();
-							file.setXml(temp);
+							file.setXml(r.ReadOuterXml());
 							m_files.Add(file);
 						}
 					}
