@@ -155,13 +155,13 @@ namespace LibPerf
         /// </summary>
         private void Run(Object state)
         {
-            TimerState m_state;
+            TimerState timerState;
 
-            m_state = (TimerState)state;
+            timerState = (TimerState)state;
             float val;
             lock (this)
             {
-                foreach (Counter c in m_state.m_counters)
+                foreach (Counter c in timerState.m_counters)
                 {
                     try
                     {
@@ -177,10 +177,10 @@ namespace LibPerf
 
                 // A tick can still arrive after Stop, so the timer is disposed here too if a stop
                 // was requested.
-                if (m_state.m_stop && m_state.m_timer != null)
+                if (timerState.m_stop && timerState.m_timer != null)
                 {
-                    m_state.m_timer.Dispose();
-                    m_state.m_timer = null;
+                    timerState.m_timer.Dispose();
+                    timerState.m_timer = null;
                 }
             }
         }
