@@ -30,8 +30,8 @@ namespace LibTCP
             }
             else
             {
-                // Error 1 marks a missing connection; no exception is thrown.
-                Error = 1;
+                // ERR_ERROR marks a missing connection; no exception is thrown.
+                Error = ERR_ERROR;
                 return null;
             }
         }
@@ -78,12 +78,12 @@ namespace LibTCP
                 }
                 else
                 {
-                    Error = 1;
+                    Error = ERR_ERROR;
                 }
             } 
             else // no client
             {
-                Error = 1;
+                Error = ERR_ERROR;
             }
             // On failure this is still an empty string, so callers must check Error to tell it
             // from an empty reply.
