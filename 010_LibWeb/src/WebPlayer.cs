@@ -188,7 +188,7 @@ namespace LibWeb
 			}
 		}
 
-		private void OnDocumentComplete(object sender, ref object event1)
+		private void OnDocumentComplete(object sender, ref object URL)
 		{
 			System.Diagnostics.Trace.WriteLineIf(mySwitch.TraceVerbose, "Entering " + MethodBase.GetCurrentMethod().ReflectedType.ToString() + "." + MethodBase.GetCurrentMethod());
 
