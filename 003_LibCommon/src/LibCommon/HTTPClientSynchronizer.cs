@@ -78,7 +78,7 @@ namespace LibCommon
         public static bool Wait(int timeout)
         {
             bool bTimeout = false;
-            bTimeout = httpEvent.WaitOne((int)timeout, false);
+            bTimeout = httpEvent.WaitOne(timeout, false);
             // Clears any signal that arrived after the wait returned so the next Wait blocks
             // again.
             httpEvent.Reset();
