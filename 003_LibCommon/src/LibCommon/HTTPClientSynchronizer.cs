@@ -72,17 +72,16 @@ namespace LibCommon
         }
 
         /// <summary>
-        /// Returns true when signalled before the timeout, false on timeout, despite the variable
-        /// name.
+        /// Returns true when signalled before the timeout, false on timeout.
         /// </summary>
         public static bool Wait(int timeout)
         {
-            bool bTimeout = false;
-            bTimeout = httpEvent.WaitOne(timeout, false);
+            bool bSignaled = false;
+            bSignaled = httpEvent.WaitOne(timeout, false);
             // Clears any signal that arrived after the wait returned so the next Wait blocks
             // again.
             httpEvent.Reset();
-            return bTimeout;
+            return bSignaled;
         }
     }
 }
