@@ -34,11 +34,9 @@ namespace LibCommon
 
             // Both statements go in the true branch; on success nothing is emitted and the
             // generated code carries on.
-            CodeConditionStatement retFalse = new CodeConditionStatement(err,
+            return new CodeConditionStatement(err,
                 new CodeExpressionStatement(sendExpr),
                 new CodeMethodReturnStatement(new CodePrimitiveExpression(0)));
-
-            return retFalse;
         }
 
          /// <summary>
@@ -60,16 +58,14 @@ namespace LibCommon
         {
             CodePropertyReferenceExpression right = new CodePropertyReferenceExpression(
                 new CodeTypeReferenceExpression("DateTime"), "Now");
-            CodeVariableDeclarationStatement recup = new CodeVariableDeclarationStatement("DateTime", "tBegin" + name, right);
-            return recup;
+            return new CodeVariableDeclarationStatement("DateTime", "tBegin" + name, right);
         }
 
         static public CodeObject GenerateTimerEnd(string name)
         {
             CodePropertyReferenceExpression right = new CodePropertyReferenceExpression(
                 new CodeTypeReferenceExpression("DateTime"), "Now");
-            CodeVariableDeclarationStatement recup = new CodeVariableDeclarationStatement("DateTime", "tEnd" + name, right);
-            return recup;
+            return new CodeVariableDeclarationStatement("DateTime", "tEnd" + name, right);
         }
 
         /// <summary>
@@ -84,11 +80,8 @@ namespace LibCommon
             CodeExpression[] saArgs = new CodeExpression[1];
             saArgs[0] = new CodeVariableReferenceExpression("tBegin" + nameTimer);
             iaArgs[2] = new CodeMethodInvokeExpression(new CodeVariableReferenceExpression("tEnd" + nameTimer), "Subtract", saArgs);
-            CodeMethodInvokeExpression sendExpr =
-                new CodeMethodInvokeExpression(
+            return new CodeMethodInvokeExpression(
                 new CodeVariableReferenceExpression("Results"), "Send", iaArgs);
-
-            return sendExpr;
         }
 
         /// <summary>
