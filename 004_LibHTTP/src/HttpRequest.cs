@@ -102,7 +102,7 @@ namespace LibHTTP
 
             try
             {
-                this.Error = 0;
+                this.Error = ERR_SUCCESS;
                 Uri resource = new Uri(new Uri("http://"+m_Host), m_uri , true);
 
                 m_webRequest = (HttpWebRequest)WebRequest.Create(resource.AbsoluteUri);
@@ -208,16 +208,16 @@ namespace LibHTTP
                 // Error is cleared at the start of every call.
                 if (e.Status == WebExceptionStatus.Timeout)
                 {
-                    this.Error = 2;
+                    this.Error = ERR_TIMEOUT;
                 }
                 else
                 {
-                    this.Error = 1;
+                    this.Error = ERR_ERROR;
                 }
             }
             catch (System.Exception )
             {
-                this.Error = 1;
+                this.Error = ERR_ERROR;
             }
         }
 
