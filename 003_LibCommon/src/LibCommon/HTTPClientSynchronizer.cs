@@ -76,8 +76,7 @@ namespace LibCommon
         /// </summary>
         public static bool Wait(int timeout)
         {
-            bool bSignaled = false;
-            bSignaled = httpEvent.WaitOne(timeout, false);
+            bool bSignaled = httpEvent.WaitOne(timeout, false);
             // Clears any signal that arrived after the wait returned so the next Wait blocks
             // again.
             httpEvent.Reset();
